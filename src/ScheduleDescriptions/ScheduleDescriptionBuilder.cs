@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using Automation.SchedulerLibrary;
+using System.Diagnostics;
+using System.Linq;
+
+namespace ScheduleDescriptions
+{
+    /// <summary>
+    /// Builds the readable text shown for calendar and system-event schedules.
+    /// </summary>
+    class ScheduleDescriptionBuilder
+    {
+        /// <summary>
+        /// Joins the time part, the recurrence part and the date part; on any failure it logs and
+        /// returns an empty string.
+        /// </summary>
+        public string GetDateTimeScheduleDescription(TaskStructure.DateTimeScheduleInfo scheduleInfo)
+        {
+            string result = string.Empty;
+            try
+            {
+                string repeat = string.Empty;
+                string span = string.Empty;
+                string runs = string.Empty;
+                if (!string.IsNullOrEmpty(scheduleInfo.EndDate) && scheduleInfo.HasEndDate)
+                {
+                    DateTime dateTime;
+                    // A failed parse leaves MinValue, so the end date can show as that date;
+                    // MaxValue stands for "no end" and is left out.
+                    DateTime.TryParseExact(scheduleInfo.EndDate, "d", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out dateTime);
+                    if (dateTime.Date != DateTime.MaxValue.Date)
+                    {
+                        span = ", ended on " + dateTime.ToShortDateString();
+                    }
+                }
+                
+                DateTime startDateTime;
+                // StartDateTime is stored in the "G" general pattern of the scheduler culture; a
+                // failed parse gives MinValue and the text shows midnight.
+                DateTime.TryParseExact(scheduleInfo.StartDateTime, "G", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out startDateTime);
+                string timeOfDay = startDateTime.ToString("hh:mm:ss tt", Routines.SchCultureInfo);
+                string atTime = string.Format("Schedule will be used on {0}", timeOfDay);
+
+                string schedule = string.Format(" on {0}{1}", startDateTime.ToShortDateString(), span);
+                string during = string.Empty;
+                if (scheduleInfo.RepeatInterval > 0)
+                {
+                    string onDuration = string.Empty;
+                    // Durations and intervals are in minutes and are shown in hours only when the
+                    // division is exact, for example 120 gives "2 hour(s)" and 90 gives "90
+                    // minutes".
+                    if (scheduleInfo.RepeatDuration % 60 == 0)
+                        onDuration = string.Format("for {0} hour(s)", scheduleInfo.RepeatDuration / 60);
+                    else
+                        onDuration = string.Format("for {0} minutes", scheduleInfo.RepeatDuration);
+
+                    if (scheduleInfo.RepeatInterval % 60 == 0)
+                        repeat = string.Format("repeat every {0} hour(s)", scheduleInfo.RepeatInterval / 60);
+                    else
+                        repeat = string.Format("repeat every {0} minutes", scheduleInfo.RepeatInterval);
+                    // With repetition set, the repeat text replaces the plain start-time text.
+                    atTime = String.Format("{0} starting from {1} {2}", repeat, timeOfDay, onDuration);
+                }
+
+                switch (scheduleInfo.Type)
+                {
+                    case TaskStructure.ScheduleInfo.DateTimeSchType.OneTimeOnly:
+                        // A one-time schedule shows only its start date, so the end-date text is
+                        // dropped.
+                        schedule = "Schedule will be used on " + startDateTime.ToShortDateString();
+                        break;
+                    case TaskStructure.ScheduleInfo.DateTimeSchType.Daily:
+                        // An interval of 0 or 1 reads as "daily".
+                        repeat = scheduleInfo.DaysInterval <= 1 ? "daily" : String.Format("every {0} days", scheduleInfo.DaysInterval.ToString());
+                        during = string.Format("schedule will run {0}", repeat);
+                        break;
+                    case TaskStructure.ScheduleInfo.DateTimeSchType.Weekly:
+                        string days = AbbreviateNames(scheduleInfo.WeekDays);
+                        repeat = scheduleInfo.WeeksInterval <= 1 ? "weekly" : String.Format("every {0} weeks", scheduleInfo.WeeksInterval.ToString());
+                        during = string.Format("schedule will run {1} on {0} of every week", days, repeat);
+                        break;
+                    case TaskStructure.ScheduleInfo.DateTimeSchType.Monthly:
+                        repeat = "day " + scheduleInfo.MonthlyDayOfMonth;
+                        string months = AbbreviateNames(scheduleInfo.MonthsOfYear);
+                        during = string.Format("schedule will run on {0} for months {1}", repeat, months);
+                        break;
+                    case TaskStructure.ScheduleInfo.DateTimeSchType.MonthlyDOW:
+                        string week = GetWeekText((TaskStructure.ScheduleInfo.WhichWeek)scheduleInfo.MonthlyWeekOfMonth);
+                        string day = ((TaskStructure.ScheduleInfo.DaysOfTheWeek)scheduleInfo.MonthlyDayOfWeek).ToString();
+                        day = AbbreviateNames(day);
+                        repeat = String.Format("{0} on {1}", week, day);
+                        days = AbbreviateNames(scheduleInfo.MonthsOfYear);
+                        during = String.Format("schedule will run on {0} for months of {1}", repeat, days);
+                        break;
+                }
+                // The three parts are joined with no separators between them.
+                result = atTime + during + schedule;
+            }
+            catch (Exception exception1)
+            {
+                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception1.Message);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Shortens comma-separated names to three letters each, for example "Monday, Friday" gives
+        /// "Mon,Fri"; a full list of twelve reads as "every month".
+        /// </summary>
+        private string AbbreviateNames(string names)
+        {
+            string str = string.Empty;
+            try
+            {
+                if (!string.IsNullOrEmpty(names))
+                {
+                    int num = 0;
+                    List<string> strs = names.Split(new char[] { ',' }).ToList<string>();
+                    if (strs.Count == 12)
+                    {
+                        return "every month";
+                    }
+                    foreach (string str1 in strs)
+                    {
+                        // Any name shorter than three letters throws, and the catch then returns
+                        // whatever was built so far.
+                        str += str1.Trim().Substring(0, 3).ToString();
+                        num++;
+                        if (num != strs.Count<string>() && strs.Count<string>() > 1)
+                        {
+                            str += ",";
+                        }
+                    }
+                }
+            }
+            catch (Exception exception1)
+            {
+                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception1.Message);
+            }
+            return str;
+        }
+
+        /// <summary>
+        /// Values with no matching case return an empty string.
+        /// </summary>
+        private string GetWeekText(TaskStructure.ScheduleInfo.WhichWeek week)
+        {
+            string str = string.Empty;
+            switch (week)
+            {
+                case TaskStructure.ScheduleInfo.WhichWeek.FirstWeek:
+                    str = "first week";
+                    break;
+                case TaskStructure.ScheduleInfo.WhichWeek.SecondWeek:
+                    str = "second week";
+                    break;
+                case TaskStructure.ScheduleInfo.WhichWeek.ThirdWeek:
+                    str = "third week";
+                    break;
+                case TaskStructure.ScheduleInfo.WhichWeek.FourthWeek:
+                    str = "fourth week";
+                    break;
+                case TaskStructure.ScheduleInfo.WhichWeek.LastWeek:
+                    str = "last week";
+                    break;
+            }
+            return str;
+        }
+
+        /// <summary>
+        /// Unknown types and failures return an empty string.
+        /// </summary>
+        public string GetSystemScheduleDescription(TaskStructure.SystemScheduleInfo scheduleInfo)
+        {
+            string str = string.Empty;
+            try
+            {
+                switch (scheduleInfo.Type)
+                {
+                    case TaskStructure.ScheduleInfo.SystemSchType.Idle:
+                        str = "Idle Computer";
+                        break;
+                    case TaskStructure.ScheduleInfo.SystemSchType.Logon:
+                        str = "User Logon";
+                        break;
+                    case TaskStructure.ScheduleInfo.SystemSchType.Startup:
+                        str = "System Startup";
+                        break;
+                }
+            }
+            catch
+            {
+            }
+            return str;
+        }
+    }
+}
