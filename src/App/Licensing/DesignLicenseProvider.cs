@@ -8,6 +8,10 @@ using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using System.Management;
 using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Automation.SchedulerLibrary;
 
 namespace App.Licensing
 {
@@ -42,7 +46,7 @@ namespace App.Licensing
         private const uint StateFailed = 4u;
 
         internal static object SyncRoot;
-        internal static object ShutdownLock;
+        internal static object ShutdownLock = new object();
         private static SortedList LicenseCache;
         private static SortedList LicenseKeys;
         private static bool IsLicenseChecked;
@@ -123,5 +127,91 @@ namespace App.Licensing
 
         [DllImport("iphlpapi.dll", EntryPoint = "GetAdaptersInfo", CharSet = CharSet.Ansi)]
         internal static extern int GetAdaptersInfo(IntPtr adapterInfo, ref long bufferLength);
+
+        /// <summary>
+        /// The licence check: the first line of "&lt;type.FullName&gt;.lic" beside the licensed
+        /// type's assembly must equal this machine's key.
+        /// </summary>
+        public override License GetLicense(LicenseContext context, Type type, object instance, bool allowExceptions)
+        {
+            string key = ComputeLicenseKey(true, true, true, true, true, true);
+            string licenseFile = Path.Combine(Path.GetDirectoryName(type.Assembly.Location), type.FullName + ".lic");
+            if (File.Exists(licenseFile) && File.ReadLines(licenseFile).FirstOrDefault() == key)
+                return new DesignLicense(key);
+
+            if (allowExceptions)
+                throw new LicenseException(type, instance);
+            return null;
+        }
+
+        private class DesignLicense : License
+        {
+            private readonly string licenseKey;
+
+            public DesignLicense(string key)
+            {
+                licenseKey = key;
+            }
+
+            public override string LicenseKey
+            {
+                get { return licenseKey; }
+            }
+
+            public override void Dispose()
+            {
+            }
+        }
+
+        #region Machine values of the licence key
+        /// <summary>
+        /// Physical address of the first network interface that is up and not the loopback.
+        /// </summary>
+        private static string GetMacAddress()
+        {
+            NetworkInterface adapter = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            return adapter == null ? string.Empty : adapter.GetPhysicalAddress().ToString();
+        }
+
+        private static string GetPrimaryFileName()
+        {
+            return Process.GetCurrentProcess().MainModule.FileName;
+        }
+
+        private static string GetAssemblyName()
+        {
+            return typeof(DesignLicenseProvider).Assembly.GetName().Name;
+        }
+
+        private static string GetMachineName()
+        {
+            return Environment.MachineName;
+        }
+
+        private static string GetOperatingSystem()
+        {
+            return Environment.OSVersion.ToString();
+        }
+
+        /// <summary>
+        /// Empty where WMI is missing.
+        /// </summary>
+        private static string GetProcessorId()
+        {
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor"))
+                {
+                    foreach (ManagementBaseObject processor in searcher.Get())
+                        return Convert.ToString(processor["ProcessorId"]);
+                }
+            }
+            catch (Exception err)
+            {
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, err.Message);
+            }
+            return string.Empty;
+        }
+        #endregion
     }
 }

@@ -65,7 +65,7 @@ namespace Automation.SchedulerLibrary
                 if (!String.IsNullOrEmpty(filepath) && !(taskSchedules == null))
                 {
                     // This serializes only when the file is not locked.
-                    if (Routines.IsFileAccessible(filepath, out writer))
+                    if (Routines.IsFileAccessible(filepath, ref writer))
                     {
                         try
                         {
@@ -162,7 +162,7 @@ namespace Automation.SchedulerLibrary
 
                     // Opened for exclusive read so that no other process can change the file while
                     // it is parsed.
-                    if (Routines.IsFileAccessible(filepath, out reader, Routines.FileAccessRights.ExclusiveRead))
+                    if (Routines.IsFileAccessible(filepath, ref reader, Routines.FileAccessRights.ExclusiveRead))
                     {
                         try
                         {
@@ -890,7 +890,7 @@ namespace Automation.SchedulerLibrary
         /// Dictionary.Add throws on a duplicate key. The exception is logged and the method returns
         /// false, leaving the existing entry in place.
         /// </summary>
-        public static bool AddInGlobalDictionaryUsingLock(int key, Automation.SchedulerLibrary.TaskStructure.TaskSchedules taskSchedule)
+        public static bool AddInGlobalDictionaryUsingLock(int key, TaskStructure.TaskSchedules taskSchedule)
         {
             bool addedSuccesfully = false;
             try
@@ -913,7 +913,7 @@ namespace Automation.SchedulerLibrary
         /// <summary>
         /// Only replaces an existing key and never adds. A missing key returns false.
         /// </summary>
-        public static bool UpdateInGlobalDictionaryUsingLock(int key, Automation.SchedulerLibrary.TaskStructure.TaskSchedules taskSchedule)
+        public static bool UpdateInGlobalDictionaryUsingLock(int key, TaskStructure.TaskSchedules taskSchedule)
         {
             bool updatedSuccesfully = false;
             try

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
+using AppConstants;
 
 namespace Automation.SchedulerLibrary
 {
@@ -25,6 +26,15 @@ namespace Automation.SchedulerLibrary
         public const string SchDateTimeFormat = SchDateFormat + " " + SchTimeFormat;
         public const string BaseProductAutomationAnywhere = "Automation Anywhere";
         public const string BaseProductTestingAnywhere = "Testing Anywhere";
+        /// <summary>
+        /// StartDateTime is stored in this form.
+        /// </summary>
+        public const string DateTimeScheduleTimeFormat = SchDateTimeFormat;
+        public const string DateTimeFormat = SchDateTimeFormat;
+        /// <summary>
+        /// The first form is the one ConvertDateTimeStringToSystemFormat reads.
+        /// </summary>
+        public static readonly string[] DateFormats = { SchDateTimeFormat };
 
         public static Dictionary<int, TaskStructure.TaskSchedules> TaskSchedulesDictionary;
         public static string UserXmlPath = "";
@@ -65,6 +75,23 @@ namespace Automation.SchedulerLibrary
                 #region Get Automation Schedules Path and Create Default Settings
                 
                 string szSchedulePath = GetAutomationSchedulesDirectoryPath();
+
+                #region Create Folder if Not Exists
+                // A failure to create the folder is recorded but does not stop the loading of
+                // schedules or the start of the folder watch.
+                if (!Directory.Exists(szSchedulePath))
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(szSchedulePath);
+                    }
+                    catch (Exception err)
+                    {
+                        strMsg += err.Message + Environment.NewLine;
+                    }
+                }
+                #endregion
+
                 // The settings path is fixed before the default settings are created, since
                 // CreateDefaultSettings writes to this path.
                 SettingXmlPath = Path.Combine(szSchedulePath, AppConstants.Constants.SettingsFile);
@@ -85,22 +112,6 @@ namespace Automation.SchedulerLibrary
                     Logger.LogFilePath = Path.Combine(szSchedulePath, AppConstants.Constants.ClientLogFile);
                     // initialize user information with default values in-case something goes wrong.
                     ReadWriteUserInfo.SetUserInfo(Environment.UserName.ToLower(), string.Empty);
-                }
-                #endregion
-
-                #region Create Folder if Not Exists
-                // A failure to create the folder is recorded but does not stop the loading of
-                // schedules or the start of the folder watch.
-                if (!Directory.Exists(szSchedulePath))
-                {
-                    try
-                    {
-                        Directory.CreateDirectory(szSchedulePath);
-                    }
-                    catch (Exception err)
-                    {
-                        strMsg += err.Message + Environment.NewLine;
-                    }
                 }
                 #endregion
 
@@ -570,6 +581,17 @@ namespace Automation.SchedulerLibrary
             if (xmlFilePath.ToLower() == Routines.UserXmlPath.ToLower()) return true;
             else if (xmlFilePath.ToLower() == Routines.SettingXmlPath.ToLower()) return true;
             else return false;
+        }
+        #endregion
+
+        #region IsThisCoreSchedulerInstance
+        /// <summary>
+        /// Only the instance of the default base product writes run times, status, task moves and
+        /// folder clean-up.
+        /// </summary>
+        public static bool IsThisCoreSchedulerInstance()
+        {
+            return BaseProductName == BaseProductAutomationAnywhere;
         }
         #endregion
 
