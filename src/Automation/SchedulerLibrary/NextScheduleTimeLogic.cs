@@ -6,8 +6,8 @@ using System.Linq;
 namespace Automation.SchedulerLibrary
 {
     /// <summary>
-    /// Works out next run times as "dd/MM/yyyy" strings; an empty string means there is no next
-    /// run.
+    /// Works out next run times as Routines.SchDateTimeFormat strings; GetNextRunTime gives
+    /// DateTime.MinValue's text when there is no next run.
     /// </summary>
     public class NextScheduleTimeLogic
     {
@@ -56,7 +56,7 @@ namespace Automation.SchedulerLibrary
                 DateTime minDate = DateTime.MinValue;
                 // A missing result becomes DateTime.MinValue text, so callers always receive a
                 // parsable date.
-                nextSchTime = minDate.ToString("dd/MM/yyyy hh:mm:ss", Routines.SchCultureInfo);
+                nextSchTime = minDate.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
             }
             else if (schedule.Type == TaskStructure.ScheduleInfo.SchType.DateTime && schedule.DateTimeScheduleInfo != null)
             {
@@ -84,9 +84,8 @@ namespace Automation.SchedulerLibrary
                     currentDateTime = currentDateTime.AddMinutes(-1);
                 // If parsing fails, the start is DateTime.MinValue, which always counts as past,
                 // so only the repeat logic can produce a time.
-                DateTime.TryParseExact(dtSchInfo.StartDateTime, "dd/MM/yyyy HH:mm", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
-                // A start still in the future is returned as stored, in "dd/MM/yyyy HH:mm" form,
-                // without seconds.
+                DateTime.TryParseExact(dtSchInfo.StartDateTime, Routines.SchDateTimeFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
+                // A start still in the future is returned as stored, in Routines.SchDateTimeFormat.
                 if (previousSchDateTime.Date > currentDateTime.Date ||
                     (previousSchDateTime.Date == currentDateTime.Date && previousSchDateTime.TimeOfDay > currentDateTime.TimeOfDay))
                 {
@@ -126,10 +125,10 @@ namespace Automation.SchedulerLibrary
                     currentDateTime = currentDateTime.AddMinutes(-1);
                 }
 
-                DateTime.TryParseExact(dtSchInfo.StartDateTime, "dd/MM/yyyy HH:mm", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
+                DateTime.TryParseExact(dtSchInfo.StartDateTime, Routines.SchDateTimeFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
                 // A missing or unparsable EndDate gives MinValue, so the check below returns empty
                 // even when HasEndDate is false.
-                DateTime.TryParseExact(dtSchInfo.EndDate, "dd/MM/yyyy", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
+                DateTime.TryParseExact(dtSchInfo.EndDate, Routines.SchDateFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
 
                 if (endDate < currentDateTime.Date)
                 {
@@ -158,7 +157,7 @@ namespace Automation.SchedulerLibrary
                     DateTime previousNextDateTime = currentDateTime.Date.AddDays(-pendingDays) + previousSchDateTime.TimeOfDay;
                     if (pendingDays == 0 && previousNextDateTime >= currentDateTime)
                     {
-                        nextSchTime = previousNextDateTime.ToString("dd/MM/yyyy hh:mm:ss.ffffff", Routines.SchCultureInfo);
+                        nextSchTime = previousNextDateTime.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
                         return nextSchTime;
                     }
                     if (previousNextDateTime.AddMinutes(dtSchInfo.RepeatDuration) >= currentDateTime)
@@ -174,7 +173,7 @@ namespace Automation.SchedulerLibrary
                 nextDateTime = currentDateTime.Date.AddDays(remainingDays) + previousSchDateTime.TimeOfDay;
                 if (dtSchInfo.HasEndDate && nextDateTime.Date > endDate)
                     return nextSchTime;
-                nextSchTime = nextDateTime.ToString("dd/MM/yyyy hh:mm:ss.ffffff", Routines.SchCultureInfo);
+                nextSchTime = nextDateTime.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
                 Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, string.Format("Schedule Name={0}, Daily Next Execute Time = {1}",
                     schedule.Argument, nextSchTime));
             }
@@ -212,7 +211,7 @@ namespace Automation.SchedulerLibrary
                             {
                                 if ((int)(repeatDateTime - previousSchDateTime).TotalMinutes < dtSchInfo.RepeatDuration)
                                 {
-                                    nextSchTime = repeatDateTime.ToString("dd/MM/yyyy hh:mm:ss.ffffff", Routines.SchCultureInfo);
+                                    nextSchTime = repeatDateTime.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
                                     return nextSchTime;
                                 }
                             }
@@ -246,8 +245,8 @@ namespace Automation.SchedulerLibrary
                 {
                     currentDateTime = currentDateTime.AddMinutes(-1);
                 }
-                DateTime.TryParseExact(dtSchInfo.StartDateTime, "dd/MM/yyyy HH:mm", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
-                DateTime.TryParseExact(dtSchInfo.EndDate, "dd/MM/yyyy", Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
+                DateTime.TryParseExact(dtSchInfo.StartDateTime, Routines.SchDateTimeFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
+                DateTime.TryParseExact(dtSchInfo.EndDate, Routines.SchDateFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
 
                 // An unparsable EndDate ends the schedule here too, whatever HasEndDate says.
                 if (endDate < currentDateTime.Date)
@@ -282,7 +281,7 @@ namespace Automation.SchedulerLibrary
                             {
                                 continue;
                             }
-                            nextSchTime = lstMatchingDates[i].ToString("dd/MM/yyyy hh:mm:ss.ffffff", Routines.SchCultureInfo);
+                            nextSchTime = lstMatchingDates[i].ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
                             return nextSchTime;
                         }
                         // Only the first two dates are checked for repeats or for a run still due
@@ -303,7 +302,7 @@ namespace Automation.SchedulerLibrary
                                 {
                                     continue;
                                 }
-                                nextSchTime = lstMatchingDates[i].ToString("dd/MM/yyyy hh:mm:ss.ffffff", Routines.SchCultureInfo);
+                                nextSchTime = lstMatchingDates[i].ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
 
                                 return nextSchTime;
                             }
