@@ -50,15 +50,16 @@ namespace Automation.SchedulerLibrary
                     }
 
                     // Subfolders are watched too, so a schedule file moved into a nested folder
-                    // still raises events; the filter limits events to XML files.
+                    // still raises events; the filter limits events to XML files. Last-access
+                    // changes are left out: each read of a handler would raise another one.
                     RefreshScheduleAlgorithm.scheduleWatcher = new FileSystemWatcher
                     {
                         Path = scheduleDirectoryPath,
                         IncludeSubdirectories = true,
                        
-                        NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Security,
+                        NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Security,
                         
-                        Filter = "*.XML"
+                        Filter = "*.xml"
                     };
                     
                     // Handlers are attached before EnableRaisingEvents is set so that no early

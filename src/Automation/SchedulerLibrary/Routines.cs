@@ -194,7 +194,9 @@ namespace Automation.SchedulerLibrary
                     // "X\Automation Anywhere\Users\Automation Anywhere\My Tasks\a.atmx" becomes
                     // "Automation Anywhere\My Tasks\a.atmx".
                     szFilePath = taskPathtoSchedule.Substring((nPathSplitterIndex + (szProduct + @"\Users\").Length));
-                    szFilePath = Path.Combine(username, szFilePath);
+                    // Joined with the same "\" that GetUsernameAndProductNameFromXMLFilePath
+                    // splits on.
+                    szFilePath = username + @"\" + szFilePath;
                     szFilePath = Path.Combine(GetAutomationSchedulesDirectoryPath(), szFilePath + Constants.Schedule_FileExt);
                 }
                 #endregion
