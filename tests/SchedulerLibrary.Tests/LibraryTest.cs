@@ -38,9 +38,16 @@ namespace SchedulerLibrary.Tests
 
         protected static string SchedulesFolder => Routines.GetAutomationSchedulesDirectoryPath();
 
-        protected static void Start(Routines.ApplicationSourceType source, string product = Product)
+        /// <summary>
+        /// Starts the library as its callers do. The folder watcher re-reads changed files on its
+        /// own threads, and a read that comes after a delete creates the file again (empty), so
+        /// only the tests that follow the watcher keep it running.
+        /// </summary>
+        protected static void Start(Routines.ApplicationSourceType source, string product = Product, bool keepWatcher = false)
         {
             Assert.Equal("", Routines.InitializeLibrary(product, source));
+            if (!keepWatcher)
+                RefreshScheduleAlgorithm.StopScheduleDirectoryWatcher();
         }
 
         /// <summary>
@@ -83,8 +90,14 @@ namespace SchedulerLibrary.Tests
         {
             RefreshScheduleAlgorithm.StopScheduleDirectoryWatcher();
             Logger.LogFilePath = string.Empty;
-            if (Directory.Exists(PublicFolder))
+            try
+            {
                 Directory.Delete(PublicFolder, true);
+            }
+            catch (IOException)
+            {
+                // Absent, or a watcher handler still at work in it.
+            }
         }
     }
 }

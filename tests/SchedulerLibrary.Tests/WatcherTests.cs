@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using Automation.SchedulerLibrary;
@@ -23,12 +24,12 @@ namespace SchedulerLibrary.Tests
         /// Writes the file as another process on Windows would, holding it unshared until it is
         /// complete, then leaves the watcher time to handle the events that follow.
         /// </summary>
-        private static void WriteAsAnotherProcess(string path, params string[] names)
+        private static void WriteAsAnotherProcess(string relativePath, params string[] names)
         {
             TaskSchedules schedules = new TaskSchedules();
             foreach (string name in names)
-                schedules.AddSchedule(DateTimeSchedule(name, @"My Tasks\w.atmx", Daily(DateTime.Today)));
-            using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+                schedules.AddSchedule(DateTimeSchedule(name, relativePath, Daily(DateTime.Today)));
+            using (FileStream file = new FileStream(ScheduleFile(User, relativePath), FileMode.Create, FileAccess.Write, FileShare.None))
                 new XmlSerializer(typeof(TaskSchedules)).Serialize(file, schedules);
         }
 
@@ -42,19 +43,49 @@ namespace SchedulerLibrary.Tests
         [Fact]
         public void Watcher_FollowsFilesThatAnotherProcessCreatesChangesAndDeletes()
         {
-            Start(Routines.ApplicationSourceType.Service);
+            Start(Routines.ApplicationSourceType.Service, keepWatcher: true);
             string scheduleFile = ScheduleFile(User, @"My Tasks\w.atmx");
 
-            WriteAsAnotherProcess(scheduleFile, "first");
+            WriteAsAnotherProcess(@"My Tasks\w.atmx", "first");
             Settle(() => RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile) >= 0);
 
-            WriteAsAnotherProcess(scheduleFile, "first", "second");
+            WriteAsAnotherProcess(@"My Tasks\w.atmx", "first", "second");
             Settle(() => Routines.TaskSchedulesDictionary[RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile)]._schedules.Count == 2);
 
             File.Delete(scheduleFile);
             Settle(() => RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile) == -1);
             Assert.Empty(Routines.TaskSchedulesDictionary);
             Assert.Equal("", RefreshScheduleAlgorithm.StopScheduleDirectoryWatcher());
+        }
+
+        /// <summary>
+        /// The watcher's handlers replace dictionary entries on their own threads
+        /// (UpdateInGlobalDictionaryUsingLock), here as fast as a thread can.
+        /// </summary>
+        [Fact]
+        public void Lookups_AnswerWhileTheWatcherRefreshesEntries()
+        {
+            Directory.CreateDirectory(SchedulesFolder);
+            for (int i = 0; i < 40; i++)
+                WriteAsAnotherProcess(@"My Tasks\w" + i + ".atmx", "s" + i);
+            Start(Routines.ApplicationSourceType.Service);
+            string lastFile = ScheduleFile(User, @"My Tasks\w39.atmx");
+            int lastKey = RefreshScheduleAlgorithm.FindTaskScheduleKey(lastFile);
+
+            Thread refresher = new Thread(() =>
+            {
+                Stopwatch running = Stopwatch.StartNew();
+                while (running.Elapsed < TimeSpan.FromSeconds(1))
+                    foreach (int key in Routines.TaskSchedulesDictionary.Keys.ToArray())
+                        ReadWriteTaskSchedules.UpdateInGlobalDictionaryUsingLock(key, Routines.TaskSchedulesDictionary[key]);
+            });
+            refresher.Start();
+            while (refresher.IsAlive)
+            {
+                Assert.Equal(40, ScheduleRetrievalMethods.GetSchedulesOfType(ScheduleInfo.SchType.DateTime).Count);
+                Assert.Equal(new[] { "s39" }, ScheduleRetrievalMethods.GetScheduleNamesList(TaskPath(@"My Tasks\w39.atmx")));
+                Assert.Equal(lastKey, RefreshScheduleAlgorithm.FindTaskScheduleKey(lastFile));
+            }
         }
     }
 }

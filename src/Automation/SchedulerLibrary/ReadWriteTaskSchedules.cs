@@ -670,7 +670,8 @@ namespace Automation.SchedulerLibrary
                 }
 
                 // This product-folder segment is removed from the schedule file path before the
-                // EndsWith test, so the match is made against the task-relative part of the path.
+                // EndsWith test, which matches the task-relative path with the schedule file's
+                // extension added, as the schedule file path holds it.
                 string schedulerFolder = Routines.BaseProductName + @"\" + Routines.BaseProductName;
                 string deletePath = string.Empty;
                 // The keys are copied to an array because the loop adds new entries to the
@@ -691,7 +692,7 @@ namespace Automation.SchedulerLibrary
                                 {
                                     string scheduleFile = taskSchedules.GetScheduleXMLFilePath();
                                     bool success = false;
-                                    if (scheduleFile.Replace(@"\\" + schedulerFolder + @"\", "").EndsWith(oldFilePath))
+                                    if (scheduleFile.Replace(@"\\" + schedulerFolder + @"\", "").EndsWith(oldFilePath + AppConstants.Constants.Schedule_FileExt))
                                     {
                                         deletePath = string.Empty;
                                         if (Routines.IsTaskScheduleForCurrentUserAndProduct(scheduleFile))

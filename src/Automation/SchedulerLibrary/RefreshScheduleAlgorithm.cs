@@ -234,7 +234,8 @@ namespace Automation.SchedulerLibrary
             {
                 if (Routines.TaskSchedulesDictionary != null && Routines.TaskSchedulesDictionary.Count > 0)
                 {
-                    foreach (KeyValuePair<int, TaskStructure.TaskSchedules> item in Routines.TaskSchedulesDictionary)
+                    // A copy is enumerated, as other handlers change the dictionary meanwhile.
+                    foreach (KeyValuePair<int, TaskStructure.TaskSchedules> item in Routines.TaskSchedulesDictionary.ToArray())
                     {
                         try
                         {

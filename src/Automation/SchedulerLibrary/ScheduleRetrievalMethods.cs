@@ -108,12 +108,15 @@ namespace Automation.SchedulerLibrary
 
 
                 //Now get all schedules
-                foreach (var key in Routines.TaskSchedulesDictionary.Keys)
+                // The keys are copied to an array because the folder watcher changes the
+                // dictionary on its own threads, and a live key enumeration cannot be iterated
+                // while it changes.
+                foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
                     {
-                        // Keys come from the same dictionary, so this check and the null check
-                        // only skip entries that have no usable value.
+                        // The check skips keys removed since the copy was taken, and the null
+                        // check skips entries that have no usable value.
                         if (!Routines.TaskSchedulesDictionary.ContainsKey(key))
                         {
                             continue;
@@ -272,7 +275,10 @@ namespace Automation.SchedulerLibrary
                     return schInfoWithKey;
 
                 //Now get all schedules
-                foreach (var key in Routines.TaskSchedulesDictionary.Keys)
+                // The keys are copied to an array because the folder watcher changes the
+                // dictionary on its own threads, and a live key enumeration cannot be iterated
+                // while it changes.
+                foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
                     {
@@ -655,7 +661,10 @@ namespace Automation.SchedulerLibrary
                 }
 
                 //Now get all schedules
-                foreach (var key in Routines.TaskSchedulesDictionary.Keys)
+                // The keys are copied to an array because the folder watcher changes the
+                // dictionary on its own threads, and a live key enumeration cannot be iterated
+                // while it changes.
+                foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
                     {
@@ -733,7 +742,10 @@ namespace Automation.SchedulerLibrary
 
 
                 //Now get all schedules
-                foreach (var key in Routines.TaskSchedulesDictionary.Keys)
+                // The keys are copied to an array because the folder watcher changes the
+                // dictionary on its own threads, and a live key enumeration cannot be iterated
+                // while it changes.
+                foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
                     {
