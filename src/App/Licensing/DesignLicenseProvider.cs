@@ -139,8 +139,10 @@ namespace App.Licensing
             if (File.Exists(licenseFile) && File.ReadLines(licenseFile).FirstOrDefault() == key)
                 return new DesignLicense(key);
 
+            // The two-argument LicenseException reads the instance's type, and Validate(Type)
+            // passes no instance.
             if (allowExceptions)
-                throw new LicenseException(type, instance);
+                throw new LicenseException(type, instance, "No valid licence key for " + type.FullName + ".");
             return null;
         }
 

@@ -215,8 +215,9 @@ namespace Automation.SchedulerLibrary
                         userID++;
                     }
                     currentUserInfo.UserID = userID;
-                    // The shared currentUserInfo object itself is added to the list, not a copy.
-                    userInfoList.Add(currentUserInfo);
+                    // A copy of currentUserInfo is added, as the save encrypts the listed
+                    // passwords in place.
+                    userInfoList.Add(new TaskStructure.Users { Username = currentUserInfo.Username, DomainName = currentUserInfo.DomainName, Password = currentUserInfo.Password, UserID = userID });
                     SerializeUserDetails(Routines.UserXmlPath, userInfoList);
                 }
             }

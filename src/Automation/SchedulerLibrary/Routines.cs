@@ -383,9 +383,10 @@ namespace Automation.SchedulerLibrary
                             }
                             else if (fileAccessRights == FileAccessRights.ExclusiveWrite)
                             {
-                                // Only the write mode uses OpenOrCreate, so it can create a file
-                                // that another process removed in the meantime.
-                                fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
+                                // The write mode uses Create, so it empties the file before it is
+                                // written and creates one that another process removed in the
+                                // meantime.
+                                fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                                 if (fileStream.CanWrite) { isAccessible = true; }
                             }
                             else if (fileAccessRights == FileAccessRights.ExclusiveReadWrite)
