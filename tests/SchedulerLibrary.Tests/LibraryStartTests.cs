@@ -21,6 +21,20 @@ namespace SchedulerLibrary.Tests
         }
 
         [Fact]
+        public void InitializeLibrary_LoadsTheScheduleFilesAlreadyThere()
+        {
+            Start(Routines.ApplicationSourceType.Service);
+            ReadWriteTaskSchedules.AddUpdateSchedule(TaskPath("a.atmx"), DateTimeSchedule("daily", "a.atmx", Daily(System.DateTime.Today)));
+            Routines.TaskSchedulesDictionary = null;
+
+            Start(Routines.ApplicationSourceType.Service);
+
+            TaskStructure.TaskSchedules loaded = Assert.Single(Routines.TaskSchedulesDictionary).Value;
+            Assert.Equal(ScheduleFile(User, "a.atmx"), loaded.GetScheduleXMLFilePath());
+            Assert.Equal("daily", ((TaskStructure.ScheduleInfo)Assert.Single(loaded._schedules)).Name);
+        }
+
+        [Fact]
         public void SetValue_GetValue_RoundTripANestedSection()
         {
             Start(Routines.ApplicationSourceType.Service);
