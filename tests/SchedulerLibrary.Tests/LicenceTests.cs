@@ -48,7 +48,9 @@ namespace SchedulerLibrary.Tests
             string key = DesignLicenseProvider.ComputeLicenseKey(true, true, true, true, true, true);
 
             Assert.True(key == DesignLicenseProvider.ComputeLicenseKey(true, true, true, true, true, true));
+#pragma warning disable xUnit2008 // Assert.Matches would print the key when it fails.
             Assert.True(Regex.IsMatch(key, @"^\d{6}(-\d{6}){5}$"));
+#pragma warning restore xUnit2008
             Assert.False(key == DesignLicenseProvider.ComputeLicenseKey(true, true, false, true, true, true));
         }
     }
