@@ -81,7 +81,7 @@ namespace SchedulerLibrary.Tests
             return new DateTimeScheduleInfo { Type = ScheduleInfo.DateTimeSchType.Daily, StartDateTime = start.ToString(Routines.SchDateTimeFormat, CultureInfo.InvariantCulture), EndDate = DateTime.MaxValue.ToString(Routines.SchDateFormat, CultureInfo.InvariantCulture), DaysInterval = daysInterval };
         }
 
-        protected static string Stamp(DateTime time)
+        internal static string Stamp(DateTime time)
         {
             return time.ToString(Routines.SchDateTimeFormat, CultureInfo.InvariantCulture);
         }

@@ -14,11 +14,6 @@ namespace SchedulerLibrary.Tests
         private static readonly TimeSpan AtNineThirty = new TimeSpan(9, 30, 0);
         private const string NoRun = "01/01/0001 00:00:00";
 
-        private static string Stamp(DateTime time)
-        {
-            return time.ToString(Routines.SchDateTimeFormat, CultureInfo.InvariantCulture);
-        }
-
         private static string NextRun(DateTimeScheduleInfo when)
         {
             when.EndDate = when.EndDate ?? DateTime.MaxValue.ToString(Routines.SchDateFormat, CultureInfo.InvariantCulture);
@@ -28,7 +23,7 @@ namespace SchedulerLibrary.Tests
 
         private static DateTimeScheduleInfo At(ScheduleInfo.DateTimeSchType type, DateTime start)
         {
-            return new DateTimeScheduleInfo { Type = type, StartDateTime = Stamp(start) };
+            return new DateTimeScheduleInfo { Type = type, StartDateTime = LibraryTest.Stamp(start) };
         }
 
         [Fact]
@@ -36,7 +31,7 @@ namespace SchedulerLibrary.Tests
         {
             DateTime tomorrow = DateTime.Today.AddDays(1) + AtNineThirty;
 
-            Assert.Equal(Stamp(tomorrow), NextRun(At(ScheduleInfo.DateTimeSchType.OneTimeOnly, tomorrow)));
+            Assert.Equal(LibraryTest.Stamp(tomorrow), NextRun(At(ScheduleInfo.DateTimeSchType.OneTimeOnly, tomorrow)));
             Assert.Equal(NoRun, NextRun(At(ScheduleInfo.DateTimeSchType.OneTimeOnly, tomorrow.AddDays(-2))));
         }
 
@@ -46,7 +41,7 @@ namespace SchedulerLibrary.Tests
             DateTimeScheduleInfo when = At(ScheduleInfo.DateTimeSchType.Daily, DateTime.Today.AddDays(-3) + new TimeSpan(14, 30, 0));
             when.DaysInterval = 2;
 
-            Assert.Equal(Stamp(DateTime.Today.AddDays(1) + new TimeSpan(14, 30, 0)), NextRun(when));
+            Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(1) + new TimeSpan(14, 30, 0)), NextRun(when));
         }
 
         [Fact]
@@ -60,7 +55,7 @@ namespace SchedulerLibrary.Tests
             when.RepeatInterval = 15;
             when.RepeatDuration = 60;
 
-            Assert.Equal(Stamp(start.AddMinutes(30)), NextRun(when));
+            Assert.Equal(LibraryTest.Stamp(start.AddMinutes(30)), NextRun(when));
         }
 
         [Fact]
@@ -81,7 +76,7 @@ namespace SchedulerLibrary.Tests
             when.WeeksInterval = 2;
             when.WeekDays = DateTime.Today.AddDays(1).DayOfWeek + ", " + DateTime.Today.AddDays(3).DayOfWeek;
 
-            Assert.Equal(Stamp(DateTime.Today.AddDays(8) + AtNineThirty), NextRun(when));
+            Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(8) + AtNineThirty), NextRun(when));
         }
 
         [Fact]
@@ -93,7 +88,7 @@ namespace SchedulerLibrary.Tests
             DateTime expected = new DateTime(DateTime.Today.Year, 5, 31) + AtNineThirty;
             if (expected <= DateTime.Now) expected = expected.AddYears(1);
 
-            Assert.Equal(Stamp(expected), NextRun(when));
+            Assert.Equal(LibraryTest.Stamp(expected), NextRun(when));
         }
 
         [Fact]
@@ -106,7 +101,7 @@ namespace SchedulerLibrary.Tests
             DateTime expected = LastSaturdayOfFebruary(DateTime.Today.Year);
             if (expected <= DateTime.Now) expected = LastSaturdayOfFebruary(DateTime.Today.Year + 1);
 
-            Assert.Equal(Stamp(expected), NextRun(when));
+            Assert.Equal(LibraryTest.Stamp(expected), NextRun(when));
         }
 
         private static DateTime LastSaturdayOfFebruary(int year)

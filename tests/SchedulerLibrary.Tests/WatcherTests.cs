@@ -21,16 +21,30 @@ namespace SchedulerLibrary.Tests
         }
 
         /// <summary>
-        /// Writes the file as another process on Windows would, holding it unshared until it is
-        /// complete, then leaves the watcher time to handle the events that follow.
+        /// A new file arrives whole, as a copy from elsewhere does. An existing file is rewritten in
+        /// place and unshared, as a writer on Windows holds it, so the watcher's reads wait for it.
         /// </summary>
-        private static void WriteAsAnotherProcess(string relativePath, params string[] names)
+        private void WriteAsAnotherProcess(string relativePath, params string[] names)
         {
             TaskSchedules schedules = new TaskSchedules();
             foreach (string name in names)
                 schedules.AddSchedule(DateTimeSchedule(name, relativePath, Daily(DateTime.Today)));
-            using (FileStream file = new FileStream(ScheduleFile(User, relativePath), FileMode.Create, FileAccess.Write, FileShare.None))
-                new XmlSerializer(typeof(TaskSchedules)).Serialize(file, schedules);
+            MemoryStream content = new MemoryStream();
+            new XmlSerializer(typeof(TaskSchedules)).Serialize(content, schedules);
+
+            string scheduleFile = ScheduleFile(User, relativePath);
+            if (!File.Exists(scheduleFile))
+            {
+                string elsewhere = Path.Combine(PublicFolder, Guid.NewGuid().ToString("N"));
+                File.WriteAllBytes(elsewhere, content.ToArray());
+                File.Move(elsewhere, scheduleFile);
+                return;
+            }
+            using (FileStream file = new FileStream(scheduleFile, FileMode.Open, FileAccess.Write, FileShare.None))
+            {
+                content.WriteTo(file);
+                file.SetLength(content.Length);
+            }
         }
 
         private static void Settle(Func<bool> condition)

@@ -275,9 +275,6 @@ namespace Automation.SchedulerLibrary
                     return schInfoWithKey;
 
                 //Now get all schedules
-                // The keys are copied to an array because the folder watcher changes the
-                // dictionary on its own threads, and a live key enumeration cannot be iterated
-                // while it changes.
                 foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
@@ -661,9 +658,6 @@ namespace Automation.SchedulerLibrary
                 }
 
                 //Now get all schedules
-                // The keys are copied to an array because the folder watcher changes the
-                // dictionary on its own threads, and a live key enumeration cannot be iterated
-                // while it changes.
                 foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
@@ -742,9 +736,6 @@ namespace Automation.SchedulerLibrary
 
 
                 //Now get all schedules
-                // The keys are copied to an array because the folder watcher changes the
-                // dictionary on its own threads, and a live key enumeration cannot be iterated
-                // while it changes.
                 foreach (var key in Routines.TaskSchedulesDictionary.Keys.ToArray())
                 {
                     try
