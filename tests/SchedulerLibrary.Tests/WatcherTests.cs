@@ -62,9 +62,13 @@ namespace SchedulerLibrary.Tests
 
             WriteAsAnotherProcess(@"My Tasks\w.atmx", "first");
             Settle(() => RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile) >= 0);
+            int key = RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile);
+            TaskSchedules loaded = Routines.TaskSchedulesDictionary[key];
+            Thread.Sleep(500);
+            Assert.Same(loaded, Routines.TaskSchedulesDictionary[key]);
 
             WriteAsAnotherProcess(@"My Tasks\w.atmx", "first", "second");
-            Settle(() => Routines.TaskSchedulesDictionary[RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile)]._schedules.Count == 2);
+            Settle(() => Routines.TaskSchedulesDictionary[key]?._schedules.Count == 2);
 
             File.Delete(scheduleFile);
             Settle(() => RefreshScheduleAlgorithm.FindTaskScheduleKey(scheduleFile) == -1);
