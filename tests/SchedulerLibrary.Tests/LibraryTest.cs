@@ -78,7 +78,7 @@ namespace SchedulerLibrary.Tests
 
         protected static DateTimeScheduleInfo Daily(DateTime start, int daysInterval = 1)
         {
-            return new DateTimeScheduleInfo { Type = ScheduleInfo.DateTimeSchType.Daily, StartDateTime = start.ToString(Routines.SchDateTimeFormat, CultureInfo.InvariantCulture), EndDate = DateTime.MaxValue.ToString(Routines.SchDateFormat, CultureInfo.InvariantCulture), DaysInterval = daysInterval };
+            return new DateTimeScheduleInfo { Type = ScheduleInfo.DateTimeSchType.Daily, StartDateTime = Stamp(start), EndDate = DateTime.MaxValue.ToString(Routines.SchDateFormat, CultureInfo.InvariantCulture), DaysInterval = daysInterval };
         }
 
         internal static string Stamp(DateTime time)
