@@ -30,9 +30,8 @@ namespace Windows_API
 
         public static uint GetIdleMinutes()
         {
-            // Dividing by 59940 rather than 60000 makes each counted minute slightly short. The %
-            // 60 wraps the result, so an idle time of 61 minutes reports as 1.
-            uint minutesIdle = (GetIdleTime() / 59940) % 60;
+            // Whole minutes, so an idle time of 61 minutes and 30 seconds reports as 61.
+            uint minutesIdle = GetIdleTime() / 60000;
             return minutesIdle;
         }
 

@@ -68,7 +68,7 @@ namespace ScheduleDescriptions
                     case TaskStructure.ScheduleInfo.DateTimeSchType.OneTimeOnly:
                         // A one-time schedule shows only its start date, so the end-date text is
                         // dropped.
-                        schedule = "Schedule will be used on " + startDateTime.ToShortDateString();
+                        schedule = " on " + startDateTime.ToShortDateString();
                         break;
                     case TaskStructure.ScheduleInfo.DateTimeSchType.Daily:
                         // An interval of 0 or 1 reads as "daily".
@@ -94,8 +94,8 @@ namespace ScheduleDescriptions
                         during = String.Format("schedule will run on {0} for months of {1}", repeat, days);
                         break;
                 }
-                // The three parts are joined with no separators between them.
-                result = atTime + during + schedule;
+                // The recurrence part, when there is one, follows the time part after a comma.
+                result = atTime + (string.IsNullOrEmpty(during) ? string.Empty : ", " + during) + schedule;
             }
             catch (Exception exception1)
             {

@@ -33,6 +33,8 @@ namespace SchedulerLibrary.Tests
             try
             {
                 Assert.Equal(5u, Windows_API.Windows_API.GetIdleMinutes());
+                File.SetLastWriteTime(inputFile, DateTime.Now.AddSeconds(-3690));
+                Assert.Equal(61u, Windows_API.Windows_API.GetIdleMinutes());
             }
             finally
             {
@@ -71,7 +73,7 @@ namespace SchedulerLibrary.Tests
             ReadWriteRegistry.CreateRegistryKeyForStartupApp(service.ProcessName, valueName, "starter.exe");
             try
             {
-                string expected = Path.Combine(Path.GetDirectoryName(service.MainModule.FileName), "starter.exe") + " /error";
+                string expected = "\"" + Path.Combine(Path.GetDirectoryName(service.MainModule.FileName), "starter.exe") + "\" /error";
                 Assert.Equal(expected, Registry.LocalMachine.OpenSubKey(ReadWriteRegistry.REG_RUN).GetValue(valueName));
                 Assert.Equal(valueName, ReadWriteRegistry.RegistryKeyName);
             }

@@ -18,6 +18,12 @@ namespace SchedulerLibrary.Tests
             Assert.Equal("true", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableMediaManager", "false"));
             Assert.Equal("120000", ConfigSettings.GetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraDirectoryWatcher", "WatchDuration", ""));
             Assert.Empty(Routines.TaskSchedulesDictionary);
+
+            string otherSettings = Path.Combine(PublicFolder, "Other.xml");
+            ConfigSettings.SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableMediaManager", "false");
+            Assert.Equal("", ConfigSettings.CreateDefaultSettings(otherSettings));
+            Assert.Equal("false", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableMediaManager", ""));
+            Assert.Contains("<enablemediamanager>true</enablemediamanager>", File.ReadAllText(otherSettings));
         }
 
         [Fact]
@@ -32,6 +38,11 @@ namespace SchedulerLibrary.Tests
             TaskStructure.TaskSchedules loaded = Assert.Single(Routines.TaskSchedulesDictionary).Value;
             Assert.Equal(ScheduleFile(User, "a.atmx"), loaded.GetScheduleXMLFilePath());
             Assert.Equal("daily", ((TaskStructure.ScheduleInfo)Assert.Single(loaded._schedules)).Name);
+
+            File.Delete(loaded.GetScheduleXMLFilePath());
+            File.Delete(Routines.SettingXmlPath);
+            Assert.Equal("", ScheduleRetrievalMethods.GetAllSchedulesInList());
+            Assert.Empty(Routines.TaskSchedulesDictionary);
         }
 
         [Fact]
@@ -53,8 +64,8 @@ namespace SchedulerLibrary.Tests
 
             Assert.Equal("Invalid section value", ConfigSettings.SetValue(SchedulerComponents.SchedulerService, "1st", "Key", "v"));
             Assert.Equal("Invalid key value", ConfigSettings.SetValue(SchedulerComponents.SchedulerService, "Section", @"A\B", "v"));
-            Assert.Equal("Invalid section value", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, " ", "Key", "d"));
-            Assert.Equal("Invalid key value", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, "Section", "a-b", "d"));
+            Assert.Equal("d", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, " ", "Key", "d"));
+            Assert.Equal("d", ConfigSettings.GetValue(SchedulerComponents.SchedulerService, "Section", "a-b", "d"));
         }
 
         [Fact]

@@ -42,6 +42,8 @@ namespace SchedulerLibrary.Tests
             when.DaysInterval = 2;
 
             Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(1) + new TimeSpan(14, 30, 0)), NextRun(when));
+            when.EndDate = "";
+            Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(1) + new TimeSpan(14, 30, 0)), NextRun(when));
         }
 
         [Fact]
@@ -76,6 +78,8 @@ namespace SchedulerLibrary.Tests
             when.WeeksInterval = 2;
             when.WeekDays = DateTime.Today.AddDays(1).DayOfWeek + ", " + DateTime.Today.AddDays(3).DayOfWeek;
 
+            Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(8) + AtNineThirty), NextRun(when));
+            when.EndDate = "";
             Assert.Equal(LibraryTest.Stamp(DateTime.Today.AddDays(8) + AtNineThirty), NextRun(when));
         }
 

@@ -103,10 +103,15 @@ namespace SchedulerLibrary.Tests
             Assert.Equal(new[]
             {
                 Stamp(start), "Waiting", startDate + " 00:00:00 09:30",
-                "repeat every 30 minutes starting from 09:30:00 AM for 2 hour(s)schedule will run every 3 days on " + startDate + ", ended on " + endDate,
+                "repeat every 30 minutes starting from 09:30:00 AM for 2 hour(s), schedule will run every 3 days on " + startDate + ", ended on " + endDate,
                 "runner.exe", TaskPath(@"My Tasks\a.atmx"), "True", endDate, "120", "30",
             }, ScheduleRetrievalMethods.GetScheduleData("daily").Split(new[] { "||" }, StringSplitOptions.None));
             Assert.Equal(startDate + " 00:00:00||3||9||30", ScheduleRetrievalMethods.GetIndividualScheduleData("daily"));
+
+            DateTimeScheduleInfo once = Daily(start);
+            once.Type = ScheduleInfo.DateTimeSchType.OneTimeOnly;
+            ReadWriteTaskSchedules.AddUpdateSchedule(TaskPath(@"My Tasks.atmx"), DateTimeSchedule("once", @"My Tasks.atmx", once));
+            Assert.Equal("Schedule will be used on 09:30:00 AM on " + startDate, ScheduleRetrievalMethods.GetScheduleData("once").Split(new[] { "||" }, StringSplitOptions.None)[3]);
         }
 
         [Fact]

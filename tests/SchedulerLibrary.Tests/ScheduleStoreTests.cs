@@ -82,13 +82,47 @@ namespace SchedulerLibrary.Tests
             Assert.Equal(4, FirstStored(scheduleFile).DateTimeScheduleInfo.DaysInterval);
             Assert.Equal(4, ScheduleRetrievalMethods.GetScheduleByName("daily").Schedule.DateTimeScheduleInfo.DaysInterval);
 
-            ReadWriteTaskSchedules.UpdateLastRunTimeInTaskSchedules(new List<ScheduleData> { new ScheduleData(key, "daily", scheduleFile) }, "12/14/2026 10:00:00");
+            ReadWriteTaskSchedules.UpdateLastRunTimeInTaskSchedules(new List<ScheduleData> { new ScheduleData(key, "gone", scheduleFile), new ScheduleData(key, "daily", scheduleFile) }, "12/14/2026 10:00:00");
             Assert.Equal("12/14/2026 10:00:00", FirstStored(scheduleFile).LastRunTime);
             Assert.Equal("12/14/2026 10:00:00", ScheduleRetrievalMethods.GetScheduleByName("daily").Schedule.LastRunTime);
 
-            ReadWriteTaskSchedules.UpdateScheduleStatusText(ScheduleRetrievalMethods.GetScheduleByName("daily"), "Running");
+            Assert.Equal("", ReadWriteTaskSchedules.UpdateScheduleStatusText(ScheduleRetrievalMethods.GetScheduleByName("daily"), "Running"));
             Assert.Equal("Running", FirstStored(scheduleFile).Status);
             Assert.Equal("Running", ScheduleRetrievalMethods.GetScheduleByName("daily").Schedule.Status);
+        }
+
+        [Fact]
+        public void AFileBusyOnAnotherThread_FailsTheWritesAndKeepsThatThreadsMark()
+        {
+            Start(Routines.ApplicationSourceType.Service);
+            string scheduleFile = ScheduleFile(User, @"My Tasks\a.atmx");
+            Add("one", @"My Tasks\a.atmx");
+            Add("two", @"My Tasks\a.atmx");
+            ScheduleInfoWithKey two = ScheduleRetrievalMethods.GetScheduleByName("two");
+
+            ReadWriteTaskSchedules.FilesBeingSerialized.Add(scheduleFile);
+            try
+            {
+                Assert.NotEqual("", ReadWriteTaskSchedules.UpdateSchedule(two));
+                Assert.NotEqual("", ReadWriteTaskSchedules.DeleteScheduleByName("one"));
+                Assert.NotEqual("", ReadWriteTaskSchedules.DeleteScheduleByTask(scheduleFile));
+                Assert.Contains(scheduleFile, ReadWriteTaskSchedules.FilesBeingSerialized);
+            }
+            finally
+            {
+                ReadWriteTaskSchedules.FilesBeingSerialized.Remove(scheduleFile);
+            }
+
+            ReadWriteTaskSchedules.FilesBeingDeserialized.Add(scheduleFile);
+            try
+            {
+                Assert.NotEqual("", ReadWriteTaskSchedules.UpdateScheduleStatusText(two, "Running"));
+                Assert.Contains(scheduleFile, ReadWriteTaskSchedules.FilesBeingDeserialized);
+            }
+            finally
+            {
+                ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(scheduleFile);
+            }
         }
 
         [Fact]
@@ -160,6 +194,19 @@ namespace SchedulerLibrary.Tests
             Assert.False(File.Exists(ScheduleFile(User, @"My Tasks\Old\t.atmx")));
             Assert.Equal(TaskPath(@"My Tasks\New\t.atmx"), FirstStored(ScheduleFile(User, @"My Tasks\New\t.atmx")).Argument);
             Assert.Equal(TaskPath(@"My Tasks\New\t.atmx"), ScheduleRetrievalMethods.GetScheduleByName("moving").Schedule.Argument);
+            Assert.Single(Routines.TaskSchedulesDictionary);
+
+            string busyFile = ScheduleFile(User, @"My Tasks\Newer\t.atmx");
+            ReadWriteTaskSchedules.FilesBeingSerialized.Add(busyFile);
+            try
+            {
+                ReadWriteTaskSchedules.UpdateSchedulesWithNewTaskPath(@"My Tasks\New\t.atmx", @"My Tasks\Newer\t.atmx");
+            }
+            finally
+            {
+                ReadWriteTaskSchedules.FilesBeingSerialized.Remove(busyFile);
+            }
+            Assert.True(File.Exists(ScheduleFile(User, @"My Tasks\New\t.atmx")));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Automation.SchedulerLibrary;
 using Automation.SchedulerLibrary.Security;
 using Xunit;
@@ -60,6 +62,32 @@ namespace SchedulerLibrary.Tests
 
             Assert.Equal("short", ReadWriteUserInfo.GetUserInfo(1).Password);
             Assert.Equal("Secret2", ReadWriteUserInfo.GetUserInfo(2).Password);
+        }
+
+        [Fact]
+        public void AUsersFileThatIsBusyOrUnreadable_IsLeftAsItIs()
+        {
+            ReadWriteUserInfo.SetUserInfo(@"CORP\alice", LongPassword);
+            string stored = File.ReadAllText(Routines.UserXmlPath);
+
+            ReadWriteTaskSchedules.FilesBeingDeserialized.Add(Routines.UserXmlPath);
+            try
+            {
+                Assert.True(ReadWriteUserInfo.SetUserInfo(@"CORP\bob", "Secret2"));
+                ReadWriteUserInfo.SerializeUserDetails(Routines.UserXmlPath, new List<TaskStructure.Users> { new TaskStructure.Users { Username = "bob", Password = "Secret2", UserID = 1 } });
+                Assert.Contains(Routines.UserXmlPath, ReadWriteTaskSchedules.FilesBeingDeserialized);
+            }
+            finally
+            {
+                ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(Routines.UserXmlPath);
+            }
+            Assert.Equal(stored, File.ReadAllText(Routines.UserXmlPath));
+            Assert.Equal(0, ReadWriteUserInfo.GetUserID());
+
+            File.WriteAllText(Routines.UserXmlPath, Regex.Replace(stored, "<Password>.*</Password>", "<Password>unreadable</Password>"));
+            Assert.True(ReadWriteUserInfo.SetUserInfo(@"CORP\bob", "Secret2"));
+            Assert.Contains("<Username>alice</Username>", File.ReadAllText(Routines.UserXmlPath));
+            Assert.Equal(0, ReadWriteUserInfo.GetUserID());
         }
 
         [Fact]

@@ -6,8 +6,8 @@ using System.Xml;
 namespace Automation.SchedulerLibrary
 {
     /// <summary>
-    /// Reads and writes one XML settings file at Routines.SettingXmlPath, with each value stored at
-    /// configuration/root/section/key.
+    /// Reads and writes one XML settings file at Routines.SettingXmlPath (CreateDefaultSettings
+    /// writes the file it is given), with each value stored at configuration/root/section/key.
     /// </summary>
     public class ConfigSettings
     {
@@ -20,12 +20,12 @@ namespace Automation.SchedulerLibrary
         /// <returns>Value of the key in the configuration file</returns>
         public static string GetValue(SchedulerComponents root, string section, string key, string defaultValue)
         {
-            // Validation failures come back as message strings, so the caller gets these texts in
-            // place of defaultValue.
+            // A section or key that fails validation names no stored value, so the caller gets
+            // defaultValue.
             if (!IsValidString(section, true))
-                return "Invalid section value";
+                return defaultValue;
             if (!IsValidString(key, false))
-                return "Invalid key value";
+                return defaultValue;
 
             // Section and key are lowercased here and in SetValue, so lookups ignore case only
             // while both paths keep doing this.
@@ -57,9 +57,11 @@ namespace Automation.SchedulerLibrary
         /// <param name="section">Section Name</param>
         /// <param name="key">Key Name</param>
         /// <param name="value">The value of a key</param>
+        /// <param name="settingXmlPath">Settings file to write, Routines.SettingXmlPath when not given</param>
         /// <returns>Null if success, else error - description</returns>
-        public static string SetValue(SchedulerComponents root, string section, string key, string value)
+        public static string SetValue(SchedulerComponents root, string section, string key, string value, string settingXmlPath = null)
         {
+            settingXmlPath = settingXmlPath ?? Routines.SettingXmlPath;
             if (!IsValidString(section, true))
                 return "Invalid section value";
             if (!IsValidString(key, false))
@@ -76,7 +78,7 @@ namespace Automation.SchedulerLibrary
                 {
                     XmlDocument xmlDoc = new XmlDocument();
                     //Create Settings file if not available
-                    if (!File.Exists(Routines.SettingXmlPath))
+                    if (!File.Exists(settingXmlPath))
                     {
                         // A new file gets the declaration and a configuration root element, which
                         // CreateAndGetNode needs as DocumentElement.
@@ -86,7 +88,7 @@ namespace Automation.SchedulerLibrary
                     }
                     else
                     {
-                        xmlDoc.Load(Routines.SettingXmlPath);
+                        xmlDoc.Load(settingXmlPath);
                     }
 
                     // The path is given without "configuration/"; CreateAndGetNode adds that
@@ -95,7 +97,7 @@ namespace Automation.SchedulerLibrary
                     if (xmlNode != null)
                         xmlNode.InnerText = value;
 
-                    xmlDoc.Save(Routines.SettingXmlPath);
+                    xmlDoc.Save(settingXmlPath);
                     // Success returns an empty string, not null.
                     return "";
                 }
@@ -199,20 +201,19 @@ namespace Automation.SchedulerLibrary
                 // up with keys that are missing from it.
                 if (!File.Exists(strSettingXmlPath))
                 {
-                    // SetValue writes to Routines.SettingXmlPath, not to strSettingXmlPath, and
-                    // each call's error string is ignored.
-                    SetValue(SchedulerComponents.EventWatcher_DLL, "ScheduleWatcher", "MinMailBodySizeInKB", "1");
+                    // Each call's error string is ignored.
+                    SetValue(SchedulerComponents.EventWatcher_DLL, "ScheduleWatcher", "MinMailBodySizeInKB", "1", strSettingXmlPath);
                     SetValue(SchedulerComponents.EventWatcher_DLL, "ScheduleWatcher", "EmailDownloadOnSmtps",
-                        "False");
-                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraDirectoryWatcher", "IsSubDirectory", "false");
-                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraDirectoryWatcher", "WatchDuration", "120000");
-                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraFTPWatcher", "IsPassiveFTP", "false");
+                        "False", strSettingXmlPath);
+                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraDirectoryWatcher", "IsSubDirectory", "false", strSettingXmlPath);
+                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraDirectoryWatcher", "WatchDuration", "120000", strSettingXmlPath);
+                    SetValue(SchedulerComponents.EventWatcher_DLL, "DaltetraFTPWatcher", "IsPassiveFTP", "false", strSettingXmlPath);
 
-                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableCBBDeduplication", "false");
-                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableSAN", "false");
-                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableContinuousBackup", "false");
-                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableMediaManager", "true");
-                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableDataSecurity", "true");
+                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableCBBDeduplication", "false", strSettingXmlPath);
+                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableSAN", "false", strSettingXmlPath);
+                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableContinuousBackup", "false", strSettingXmlPath);
+                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableMediaManager", "true", strSettingXmlPath);
+                    SetValue(SchedulerComponents.SchedulerService, "Plugins", "EnableDataSecurity", "true", strSettingXmlPath);
                 }
                 return string.Empty;
             }

@@ -126,11 +126,11 @@ namespace Automation.SchedulerLibrary
                 }
 
                 DateTime.TryParseExact(dtSchInfo.StartDateTime, Routines.SchDateTimeFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
-                // A missing or unparsable EndDate gives MinValue, so the check below returns empty
-                // even when HasEndDate is false.
+                // The end date counts only when HasEndDate is set, so a schedule without one keeps
+                // running whatever EndDate holds.
                 DateTime.TryParseExact(dtSchInfo.EndDate, Routines.SchDateFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
 
-                if (endDate < currentDateTime.Date)
+                if (dtSchInfo.HasEndDate && endDate < currentDateTime.Date)
                 {
                     return string.Empty;
                 }
@@ -248,8 +248,8 @@ namespace Automation.SchedulerLibrary
                 DateTime.TryParseExact(dtSchInfo.StartDateTime, Routines.SchDateTimeFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime previousSchDateTime);
                 DateTime.TryParseExact(dtSchInfo.EndDate, Routines.SchDateFormat, Routines.SchCultureInfo, System.Globalization.DateTimeStyles.None, out DateTime endDate);
 
-                // An unparsable EndDate ends the schedule here too, whatever HasEndDate says.
-                if (endDate < currentDateTime.Date)
+                // As for daily schedules, the end date counts only when HasEndDate is set.
+                if (dtSchInfo.HasEndDate && endDate < currentDateTime.Date)
                 {
                     return string.Empty;
                 }

@@ -34,6 +34,7 @@ namespace Automation.SchedulerLibrary
         {
             String status = String.Empty;
             bool success = false;
+            bool fileMarked = false;
             try
             {
                 // Configuration files are never serialized.
@@ -45,10 +46,10 @@ namespace Automation.SchedulerLibrary
                     Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Serialize TaskSchedules To XML : " + status); 
                     return status;
                 }
-                // The marker is added only after the wait succeeds. The outer finally removes it
-                // on every exit, including the early return for configuration files, where
-                // List.Remove of an absent path does nothing.
+                // The marker is added only after the wait succeeds, and the outer finally removes
+                // it only when this call added it, so another thread's marker stays in place.
                 ReadWriteTaskSchedules.FilesBeingSerialized.Add(filepath);
+                fileMarked = true;
 
                 // This will create the user directory if it doesn't exists.
                 String directory = Directory.GetParent(filepath).ToString();
@@ -114,7 +115,8 @@ namespace Automation.SchedulerLibrary
             }
             finally
             {
-                ReadWriteTaskSchedules.FilesBeingSerialized.Remove(filepath);
+                if (fileMarked)
+                    ReadWriteTaskSchedules.FilesBeingSerialized.Remove(filepath);
                 // A backup is taken only after a write that actually completed, and never when
                 // running as the Service, so failed or skipped writes leave the previous backup
                 // untouched.
@@ -137,6 +139,7 @@ namespace Automation.SchedulerLibrary
         /// <returns>TaskSchedules object.</returns>
         public static TaskStructure.TaskSchedules DeserializeTaskSchedulesFromXML(string filepath)
         {
+            bool fileMarked = false;
             try
             {
                 if (String.IsNullOrEmpty(filepath))
@@ -151,6 +154,7 @@ namespace Automation.SchedulerLibrary
                 TaskStructure.TaskSchedules taskSchedules = null;
                 
                 ReadWriteTaskSchedules.FilesBeingDeserialized.Add(filepath);
+                fileMarked = true;
 
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Deserializing Schedule : Getting Resources....");
 
@@ -210,7 +214,8 @@ namespace Automation.SchedulerLibrary
             }
             finally
             {
-                ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filepath);
+                if (fileMarked)
+                    ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filepath);
             }
             return null;
         }
@@ -360,32 +365,38 @@ namespace Automation.SchedulerLibrary
 
                     int dictionaryKey = 0;
 
-                    //Search for the existing container in memory... 
-                    dictionaryKey = RefreshScheduleAlgorithm.FindTaskScheduleKey(configFileName);
-                    if (dictionaryKey < 0)
+                    // The key is found or made under the dictionary lock, so two threads adding
+                    // new files at the same time cannot pick the same max+1 key.
+                    lock (Routines.TaskSchedulesDictionary)
                     {
+                        //Search for the existing container in memory... 
+                        dictionaryKey = RefreshScheduleAlgorithm.FindTaskScheduleKey(configFileName);
+                        if (dictionaryKey < 0)
+                        {
 
-                        // No container found...So, Create your own unique key.....
-                        if (Routines.TaskSchedulesDictionary.Count == 0)
-                            dictionaryKey = 0;
-                        else
-                        {
-                            dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
-                        }
-                        AddInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
-                    }
-                    else
-                    {
-                        // The key was found for the file but is no longer in the dictionary, so
-                        // the container is added under a fresh max+1 key instead of the stale one.
-                        if (Routines.TaskSchedulesDictionary.ContainsKey(dictionaryKey))
-                        {
-                            UpdateInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
-                        }
-                        else
-                        {
-                            dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
+                            // No container found...So, Create your own unique key.....
+                            if (Routines.TaskSchedulesDictionary.Count == 0)
+                                dictionaryKey = 0;
+                            else
+                            {
+                                dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
+                            }
                             AddInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
+                        }
+                        else
+                        {
+                            // The key was found for the file but is no longer in the dictionary,
+                            // so the container is added under a fresh max+1 key instead of the
+                            // stale one.
+                            if (Routines.TaskSchedulesDictionary.ContainsKey(dictionaryKey))
+                            {
+                                UpdateInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
+                            }
+                            else
+                            {
+                                dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
+                                AddInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
+                            }
                         }
                     }
 
@@ -447,12 +458,19 @@ namespace Automation.SchedulerLibrary
                         // The file is re-read from disk rather than taken from memory, so the
                         // write-back starts from the file's current content.
                         taskSchedules = ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(xmlFile);
+                        // A file that is busy or unreadable is skipped, and the other files are
+                        // still updated.
+                        if (taskSchedules == null || taskSchedules._schedules == null)
+                            continue;
                         list = scheduleList.Where(schData => schData.XMLFilePath == xmlFile).ToList(); 
                         foreach (TaskStructure.ScheduleData schData in list)
                         {
-                            // A schedule is matched by name within its own file only. The same run
-                            // time string is applied to every schedule in the list.
-                            taskSchedules._schedules.ToArray().Cast<TaskStructure.ScheduleInfo>().Where(schedule => schedule.Name == schData.ScheduleName).FirstOrDefault().LastRunTime = lastRunTime;
+                            // A schedule is matched by name within its own file only, and a name
+                            // no longer in the file is skipped. The same run time string is
+                            // applied to every schedule in the list.
+                            TaskStructure.ScheduleInfo ranSchedule = taskSchedules._schedules.ToArray().Cast<TaskStructure.ScheduleInfo>().Where(schedule => schedule.Name == schData.ScheduleName).FirstOrDefault();
+                            if (ranSchedule != null)
+                                ranSchedule.LastRunTime = lastRunTime;
                         }
                         if (list.Count > 0)
                         {
@@ -484,10 +502,11 @@ namespace Automation.SchedulerLibrary
         /// </summary>
         /// <param name="scheduleData">scheduleData object of the specific schedule to change.</param>
         /// <param name="status">Status to update to the schedule.</param>
-        public static void UpdateScheduleStatusText(TaskStructure.ScheduleInfoWithKey scheduleData, string status)
+        /// <returns>String.Empty if the status was written, else the error message.</returns>
+        public static String UpdateScheduleStatusText(TaskStructure.ScheduleInfoWithKey scheduleData, string status)
         {
             // Status changes are written only by the core scheduler instance.
-            if (!Routines.IsThisCoreSchedulerInstance()) return;
+            if (!Routines.IsThisCoreSchedulerInstance()) return String.Empty;
             try
             {
                 // The file path comes from the in-memory container, but the status is applied to a
@@ -502,18 +521,22 @@ namespace Automation.SchedulerLibrary
                 }
                 
 
+                // A file that could not be read, or a schedule no longer in it, fails here and the
+                // message is returned.
                 TaskStructure.ScheduleInfo sch1 = taskSchedules._schedules.ToArray().Cast<TaskStructure.ScheduleInfo>().Where(schedule => schedule.Name == scheduleData.Schedule.Name).FirstOrDefault();
                 sch1.Status = status;
-                SerializeTaskSchedulesToXML(taskSchedules, filePath);
+                String writeStatus = SerializeTaskSchedulesToXML(taskSchedules, filePath);
                 if (!String.IsNullOrEmpty(filePath))
                 {
                     Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Serialized Task Schedules to File : " + filePath);
                 }
                 UpdateInGlobalDictionaryUsingLock(scheduleData.TaskScheduleKey, taskSchedules);
+                return writeStatus;
             }
             catch (Exception e)
             {
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, e.Message);
+                return e.Message;
             }
         }
 
@@ -558,15 +581,17 @@ namespace Automation.SchedulerLibrary
                                 if (!string.IsNullOrEmpty(status))
                                 {
                                     Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Unable to delete the schedule config file.");
+                                    return status;
                                 }
                             }
-                            // This message is logged whether or not the file was actually deleted.
-                            // Failures are recorded in status and logged above.
+                            // A failed delete has returned its status above.
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Since schedules count is 0 after deleting one instance so deleting the config file. Requested schedule is deleted from TaskSchedules.");
                         }
                         else
                         {
-                            SerializeTaskSchedulesToXML(taskSchedules, taskSchedules.GetScheduleXMLFilePath());
+                            status = SerializeTaskSchedulesToXML(taskSchedules, taskSchedules.GetScheduleXMLFilePath());
+                            if (!string.IsNullOrEmpty(status))
+                                return status;
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Task Schedule Serialized so requested schedule is deleted from TaskSchedules.");
                         }
                     }
@@ -601,6 +626,7 @@ namespace Automation.SchedulerLibrary
             // .xml extension (compared case-insensitively) is mapped to the current user's
             // schedule file for that task.
             string deletingPath = schedulefilepath;
+            bool fileMarked = false;
             if (Path.GetExtension(schedulefilepath).ToLower() != ".xml")
                 deletingPath = Routines.GetScheduleXMLFilePath(System.Environment.UserName.ToLower(), schedulefilepath);
 
@@ -617,17 +643,20 @@ namespace Automation.SchedulerLibrary
                         }
                         // While the file is being deleted its path is marked as "being
                         // serialized", so concurrent reads and writes of it wait. The finally
-                        // clears the mark on every exit.
+                        // clears this call's mark, and leaves another thread's in place.
                         ReadWriteTaskSchedules.FilesBeingSerialized.Add(deletingPath);
+                        fileMarked = true;
                         String status = Routines.DeleteFile(deletingPath);
                         if (String.IsNullOrEmpty(status))
                         {
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Task configuration file deleted...");
                         }
+                        else
+                            return status;
                     }
                 }
-                // A missing file, and a delete that failed in Routines.DeleteFile, both return
-                // String.Empty.
+                // A missing file returns String.Empty, the same value as a delete; a delete that
+                // failed in Routines.DeleteFile returns its message above.
                 return String.Empty;
             }
             catch (Exception e)
@@ -637,7 +666,7 @@ namespace Automation.SchedulerLibrary
             }
             finally
             {
-                if (ReadWriteTaskSchedules.FilesBeingSerialized.Contains(deletingPath)) ReadWriteTaskSchedules.FilesBeingSerialized.Remove(deletingPath);
+                if (fileMarked) ReadWriteTaskSchedules.FilesBeingSerialized.Remove(deletingPath);
             }
         }
 
@@ -733,18 +762,18 @@ namespace Automation.SchedulerLibrary
                                                 // belonged to.
                                                 string configFileName = Routines.GetScheduleXMLFilePath(System.Environment.UserName.ToLower(), deletePath);
                                                 taskSchedules.SetScheduleXMLFilePath(configFileName);
-                                                SerializeTaskSchedulesToXML(taskSchedules, configFileName);
+                                                string writeStatus = SerializeTaskSchedulesToXML(taskSchedules, configFileName);
 
                                                 // The moved container is added under a fresh max+1
-                                                // key. The entry under the old key is not removed
-                                                // here.
+                                                // key, and the entry under the old key is removed.
                                                 int dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
+                                                DeleteInGlobalDictionaryUsingLock(i);
                                                 AddInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
-                                                // The old file is deleted only when its path differs
-                                                // from the new one ignoring case, so a rename that
-                                                // changes only case keeps the file that was just
-                                                // written.
-                                                if (scheduleFile.ToLower() != configFileName.ToLower())
+                                                // The old file is deleted only when the new one was
+                                                // written and its path differs from the new one
+                                                // ignoring case, so a rename that changes only case
+                                                // keeps the file that was just written.
+                                                if (scheduleFile.ToLower() != configFileName.ToLower() && string.IsNullOrEmpty(writeStatus))
                                                 {
                                                     // The stored files created for machine and specific user will be deleted...
                                                     DeleteScheduleByTask(scheduleFile);
@@ -780,7 +809,7 @@ namespace Automation.SchedulerLibrary
         /// This method updates the schedule.
         /// </summary>
         /// <param name="scheduleInfoWithKey">ScheduleInfoWithKey containing the schedule data and the container key.</param>
-        /// <returns>Error Message if exception else empty string.</returns>
+        /// <returns>Error Message if exception or a failed write, else empty string.</returns>
         public static String UpdateSchedule(TaskStructure.ScheduleInfoWithKey scheduleInfoWithKey)
         {
             try
@@ -804,12 +833,14 @@ namespace Automation.SchedulerLibrary
                     {
                         taskSchedules._schedules[i] = scheduleInfoWithKey.Schedule;
                         UpdateInGlobalDictionaryUsingLock(scheduleInfoWithKey.TaskScheduleKey, taskSchedules);
-                        SerializeTaskSchedulesToXML(taskSchedules, taskSchedules.GetScheduleXMLFilePath());
+                        status = SerializeTaskSchedulesToXML(taskSchedules, taskSchedules.GetScheduleXMLFilePath());
                         if (scheduleInfoWithKey.Schedule != null)
                         {
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Task Schedule Updated..." + scheduleInfoWithKey.Schedule.Name);
                         }
-                        break;
+                        // The writer's status is returned, so a file that was not written is
+                        // reported.
+                        return status;
                     }
                 }
             }
@@ -1003,8 +1034,8 @@ namespace Automation.SchedulerLibrary
                         else
                         {
                             // The remaining schedules are written back to the lower-cased path
-                            // computed above.
-                            SerializeTaskSchedulesToXML(taskSchedule, scheduleXMLFilePath);
+                            // computed above, and a failed write is returned.
+                            status = SerializeTaskSchedulesToXML(taskSchedule, scheduleXMLFilePath);
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Task Schedule Serialized so requested schedule is deleted from TaskSchedules.");
                         }
                     }

@@ -38,6 +38,7 @@ namespace Automation.SchedulerLibrary
         public static void SerializeUserDetails(string filePath, List<TaskStructure.Users> userInfo)
         {
             Boolean dataSaved = false;
+            Boolean fileMarked = false;
             try
             {
                 // The method waits for other readers or writers of the same path. If it gives up,
@@ -48,8 +49,9 @@ namespace Automation.SchedulerLibrary
                     return;
                 }
                 // Registering the path here makes other callers of WaitTillFileIsInUse wait. The
-                // finally block always removes it again, even after an early return.
+                // finally block removes it again, and only when this call registered it.
                 ReadWriteTaskSchedules.FilesBeingDeserialized.Add(filePath);
+                fileMarked = true;
 
                 FileStream fs = null;
                 // An empty list is never written, so the file and its backup keep their last
@@ -95,7 +97,8 @@ namespace Automation.SchedulerLibrary
             }
             finally
             {
-                ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filePath);
+                if (fileMarked)
+                    ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filePath);
                 // A backup is taken only after a successful Serialize call, and only once the path
                 // has left the in-use set.
                 if (dataSaved)
@@ -109,6 +112,7 @@ namespace Automation.SchedulerLibrary
         public static List<TaskStructure.Users> DeserializeUserDetails(string filePath)
         {
             List<TaskStructure.Users> userInfoList = null;
+            Boolean fileMarked = false;
             try
             {
                 if (!ReadWriteTaskSchedules.WaitTillFileIsInUse(filePath))
@@ -117,6 +121,7 @@ namespace Automation.SchedulerLibrary
                     return null;
                 }
                 ReadWriteTaskSchedules.FilesBeingDeserialized.Add(filePath);
+                fileMarked = true;
 
                 FileStream fs = null;
                 if (!String.IsNullOrEmpty(filePath))
@@ -158,7 +163,8 @@ namespace Automation.SchedulerLibrary
             }
             finally
             {
-                ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filePath);
+                if (fileMarked)
+                    ReadWriteTaskSchedules.FilesBeingDeserialized.Remove(filePath);
             }
 
             return userInfoList;
@@ -197,9 +203,14 @@ namespace Automation.SchedulerLibrary
                 }
                 else
                 {
-                    // An empty file, an unreadable file and a failed decryption all arrive here as
-                    // a new empty list. The current user is then written as the only entry, with
-                    // id 1.
+                    // A file with content that could not be read (busy, corrupt, or a password that
+                    // fails to decrypt) is left as it is, and the current user has no id. Only a
+                    // missing or empty file starts a new list, with the current user as id 1.
+                    if (File.Exists(Routines.UserXmlPath) && new FileInfo(Routines.UserXmlPath).Length > 0)
+                    {
+                        currentUserInfo.UserID = 0;
+                        return;
+                    }
                     userInfoList = new List<TaskStructure.Users>();
                 }
 
@@ -348,7 +359,8 @@ namespace Automation.SchedulerLibrary
         /// <returns></returns>
         public static int GetUserID()
         {
-            // This value is 0 until SetUserInfo has succeeded with a password in this process.
+            // This value is 0 until SetUserInfo has succeeded with a password in this process, and
+            // while the users file cannot be read.
             return currentUserInfo.UserID;
         }
         #endregion

@@ -187,10 +187,15 @@ namespace Automation.SchedulerLibrary
 
                     // The key is the largest key plus one, so keys stay unique after deletions;
                     // for keys 0, 1 and 4 the new key is 5, and an empty dictionary starts at 0.
-                    int newKey = 0;
-                    if (Routines.TaskSchedulesDictionary.Count > 0)
-                        newKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
-                    ReadWriteTaskSchedules.AddInGlobalDictionaryUsingLock(newKey, ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(e.FullPath));
+                    // It is made under the dictionary lock, so handlers running at the same time
+                    // cannot pick the same key.
+                    lock (Routines.TaskSchedulesDictionary)
+                    {
+                        int newKey = 0;
+                        if (Routines.TaskSchedulesDictionary.Count > 0)
+                            newKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
+                        ReadWriteTaskSchedules.AddInGlobalDictionaryUsingLock(newKey, ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(e.FullPath));
+                    }
                     Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "New schedule has been added.");
                 }
             }

@@ -29,8 +29,8 @@ namespace Automation.SchedulerLibrary
                 //Get all the XML schedule files paths first
                 string[] schedulesArray = Directory.GetFiles(Routines.GetAutomationSchedulesDirectoryPath(), "*.xml", SearchOption.AllDirectories);
 
-                // When no XML files exist, the dictionary is left as it was, and the check below
-                // then resets it to empty if it is null or has no entries.
+                // When no XML files exist, the dictionary is emptied, so schedules whose files
+                // were deleted are no longer reported.
                 if (schedulesArray.Length > 0)
                 {
                     int index = 0;
@@ -58,6 +58,8 @@ namespace Automation.SchedulerLibrary
                         Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "GetAllSchedulesInList");
                     }
                 }
+                else
+                    Routines.TaskSchedulesDictionary = new Dictionary<int, TaskSchedules>();
             }
             catch (Exception ex)
             {
@@ -754,15 +756,14 @@ namespace Automation.SchedulerLibrary
 
                         if (taskSchedule._schedules != null && taskSchedule._schedules.Count > 0)
                         {
-                            // This pre-check looks only at the first schedule in the file and
-                            // compares its Argument exactly, case included. The per-schedule check
-                            // further on ignores case.
+                            // This pre-check skips a file in which no schedule's Argument
+                            // matches taskPath, ignoring case as the per-schedule check does.
                             if (!string.IsNullOrEmpty(taskPath))
                             {
                                 //Only filter schedules for task path like
                                 //MSDOS in this case we should filter schedules only for the specified
                                 //Task path
-                                if (((ScheduleInfo)taskSchedule._schedules[0]).Argument != taskPath)
+                                if (!taskSchedule._schedules.ToArray().Cast<ScheduleInfo>().Any(schedule => CheckTaskPath(schedule, taskPath)))
                                 {
                                     continue;
                                 }

@@ -75,10 +75,12 @@ namespace Automation.SchedulerLibrary.ServiceCode
                 // The buffer is allocated by WTS and must be freed with WTSFreeMemory, not by the
                 // CLR.
                 WTSFreeMemory(buffer);
+                buffer = IntPtr.Zero;
             }
 
+            // A buffer returned with an empty name is freed here.
             if(buffer != IntPtr.Zero)
-                buffer = IntPtr.Zero;
+                WTSFreeMemory(buffer);
 
             return userName;
         }

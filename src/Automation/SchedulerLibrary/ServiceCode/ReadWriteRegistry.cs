@@ -143,11 +143,15 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     // folder.
                     serviceexePath = Processes[0].MainModule.FileName;
                     Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Windows Service Exe Path: " + Processes[0].MainModule.FileName);
+                    foreach (Process process in Processes)
+                        process.Dispose();
                 }
                 if (!string.IsNullOrEmpty(serviceexePath))
                 {
                     string keyName = schedulerStartupKeyName;
-                    string keyValue = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(serviceexePath), schedulerStartupKeyValue);
+                    // The program path is quoted, as the switch follows it and the folder may
+                    // hold spaces.
+                    string keyValue = "\"" + System.IO.Path.Combine(System.IO.Path.GetDirectoryName(serviceexePath), schedulerStartupKeyValue) + "\"";
                     // Always writes a LocalMachine Run entry, so the keyValue stored there ends
                     // with " /error".
                     CreateRegistryKey(keyName, keyValue, true, false);
