@@ -188,13 +188,14 @@ namespace Automation.SchedulerLibrary
                     // The key is the largest key plus one, so keys stay unique after deletions;
                     // for keys 0, 1 and 4 the new key is 5, and an empty dictionary starts at 0.
                     // It is made under the dictionary lock, so handlers running at the same time
-                    // cannot pick the same key.
+                    // cannot pick the same key; the file is read before the lock is taken.
+                    TaskStructure.TaskSchedules createdSchedules = ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(e.FullPath);
                     lock (Routines.TaskSchedulesDictionary)
                     {
                         int newKey = 0;
                         if (Routines.TaskSchedulesDictionary.Count > 0)
                             newKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
-                        ReadWriteTaskSchedules.AddInGlobalDictionaryUsingLock(newKey, ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(e.FullPath));
+                        ReadWriteTaskSchedules.AddInGlobalDictionaryUsingLock(newKey, createdSchedules);
                     }
                     Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "New schedule has been added.");
                 }
