@@ -339,7 +339,7 @@ namespace Automation.SchedulerLibrary
                 {
                     // If two entries share an id, the first in file order wins. An unknown id
                     // gives null.
-                    curUserInfo = userInfoList.Cast<TaskStructure.Users>().Where(curUsrInf => curUsrInf.UserID == userID).FirstOrDefault();
+                    curUserInfo = userInfoList.Where(curUsrInf => curUsrInf.UserID == userID).FirstOrDefault();
 
                     if (curUserInfo != null)
                         Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "Returning user credentials - " + curUserInfo.Username + " for requested user id - " + userID);
@@ -376,10 +376,10 @@ namespace Automation.SchedulerLibrary
             {
                 if (userInfoList != null && userInfoList.Count > 0)
                 {
-                    SecurityMethods nine = new SecurityMethods();
+                    SecurityMethods securityMethods = new SecurityMethods();
                     foreach (TaskStructure.Users u in userInfoList)
                     {
-                        u.Password = nine.EncryptString(u.Password, PasswordEncryptionKeyName);
+                        u.Password = securityMethods.EncryptString(u.Password, PasswordEncryptionKeyName);
                         Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "Encrypted user password");
                     }
                 }
@@ -402,11 +402,11 @@ namespace Automation.SchedulerLibrary
             {
                 if (userInfoList != null && userInfoList.Count > 0)
                 {
-                    SecurityMethods nine = new SecurityMethods();
+                    SecurityMethods securityMethods = new SecurityMethods();
                     decryptedUserInfoList = new List<TaskStructure.Users>();
                     foreach (TaskStructure.Users u in userInfoList)
                     {
-                        u.Password = nine.DecryptString(u.Password, PasswordEncryptionKeyName);
+                        u.Password = securityMethods.DecryptString(u.Password, PasswordEncryptionKeyName);
                         decryptedUserInfoList.Add(u);
                         Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "Decrypted user password");
                     }
