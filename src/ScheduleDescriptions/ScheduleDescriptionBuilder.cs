@@ -22,7 +22,6 @@ namespace ScheduleDescriptions
             {
                 string repeat = string.Empty;
                 string span = string.Empty;
-                string runs = string.Empty;
                 if (!string.IsNullOrEmpty(scheduleInfo.EndDate) && scheduleInfo.HasEndDate)
                 {
                     DateTime dateTime;
@@ -72,12 +71,12 @@ namespace ScheduleDescriptions
                         break;
                     case TaskStructure.ScheduleInfo.DateTimeSchType.Daily:
                         // An interval of 0 or 1 reads as "daily".
-                        repeat = scheduleInfo.DaysInterval <= 1 ? "daily" : String.Format("every {0} days", scheduleInfo.DaysInterval.ToString());
+                        repeat = scheduleInfo.DaysInterval <= 1 ? "daily" : String.Format("every {0} days", scheduleInfo.DaysInterval);
                         during = string.Format("schedule will run {0}", repeat);
                         break;
                     case TaskStructure.ScheduleInfo.DateTimeSchType.Weekly:
                         string days = AbbreviateNames(scheduleInfo.WeekDays);
-                        repeat = scheduleInfo.WeeksInterval <= 1 ? "weekly" : String.Format("every {0} weeks", scheduleInfo.WeeksInterval.ToString());
+                        repeat = scheduleInfo.WeeksInterval <= 1 ? "weekly" : String.Format("every {0} weeks", scheduleInfo.WeeksInterval);
                         during = string.Format("schedule will run {1} on {0} of every week", days, repeat);
                         break;
                     case TaskStructure.ScheduleInfo.DateTimeSchType.Monthly:
@@ -97,9 +96,9 @@ namespace ScheduleDescriptions
                 // The recurrence part, when there is one, follows the time part after a comma.
                 result = atTime + (string.IsNullOrEmpty(during) ? string.Empty : ", " + during) + schedule;
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception1.Message);
+                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
             return result;
         }
@@ -110,35 +109,35 @@ namespace ScheduleDescriptions
         /// </summary>
         private string AbbreviateNames(string names)
         {
-            string str = string.Empty;
+            string abbreviations = string.Empty;
             try
             {
                 if (!string.IsNullOrEmpty(names))
                 {
-                    int num = 0;
-                    List<string> strs = names.Split(new char[] { ',' }).ToList<string>();
-                    if (strs.Count == 12)
+                    int count = 0;
+                    List<string> nameList = names.Split(new char[] { ',' }).ToList();
+                    if (nameList.Count == 12)
                     {
                         return "every month";
                     }
-                    foreach (string str1 in strs)
+                    foreach (string name in nameList)
                     {
                         // Any name shorter than three letters throws, and the catch then returns
                         // whatever was built so far.
-                        str += str1.Trim().Substring(0, 3).ToString();
-                        num++;
-                        if (num != strs.Count<string>() && strs.Count<string>() > 1)
+                        abbreviations += name.Trim().Substring(0, 3);
+                        count++;
+                        if (count != nameList.Count && nameList.Count > 1)
                         {
-                            str += ",";
+                            abbreviations += ",";
                         }
                     }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception1.Message);
+                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
-            return str;
+            return abbreviations;
         }
 
         /// <summary>
@@ -146,26 +145,26 @@ namespace ScheduleDescriptions
         /// </summary>
         private string GetWeekText(TaskStructure.ScheduleInfo.WhichWeek week)
         {
-            string str = string.Empty;
+            string weekText = string.Empty;
             switch (week)
             {
                 case TaskStructure.ScheduleInfo.WhichWeek.FirstWeek:
-                    str = "first week";
+                    weekText = "first week";
                     break;
                 case TaskStructure.ScheduleInfo.WhichWeek.SecondWeek:
-                    str = "second week";
+                    weekText = "second week";
                     break;
                 case TaskStructure.ScheduleInfo.WhichWeek.ThirdWeek:
-                    str = "third week";
+                    weekText = "third week";
                     break;
                 case TaskStructure.ScheduleInfo.WhichWeek.FourthWeek:
-                    str = "fourth week";
+                    weekText = "fourth week";
                     break;
                 case TaskStructure.ScheduleInfo.WhichWeek.LastWeek:
-                    str = "last week";
+                    weekText = "last week";
                     break;
             }
-            return str;
+            return weekText;
         }
 
         /// <summary>
@@ -173,26 +172,26 @@ namespace ScheduleDescriptions
         /// </summary>
         public string GetSystemScheduleDescription(TaskStructure.SystemScheduleInfo scheduleInfo)
         {
-            string str = string.Empty;
+            string description = string.Empty;
             try
             {
                 switch (scheduleInfo.Type)
                 {
                     case TaskStructure.ScheduleInfo.SystemSchType.Idle:
-                        str = "Idle Computer";
+                        description = "Idle Computer";
                         break;
                     case TaskStructure.ScheduleInfo.SystemSchType.Logon:
-                        str = "User Logon";
+                        description = "User Logon";
                         break;
                     case TaskStructure.ScheduleInfo.SystemSchType.Startup:
-                        str = "System Startup";
+                        description = "System Startup";
                         break;
                 }
             }
             catch
             {
             }
-            return str;
+            return description;
         }
     }
 }
