@@ -111,7 +111,7 @@ namespace Automation.SchedulerLibrary
                     // file is left to the Created handler.
                     int scheduleKey = RefreshScheduleAlgorithm.FindTaskScheduleKey(e.FullPath);
                     //update schedules at perticular key, but if the changed one is not added/not exists then just ignore it
-                    if (!(scheduleKey == -1))
+                    if (scheduleKey != -1)
                     {
                         RefreshScheduleAlgorithm.RefreshSchedulesAtKey(scheduleKey);
                     }
@@ -145,7 +145,7 @@ namespace Automation.SchedulerLibrary
                     // The lookup uses the stored path, so the entry can still be found after the
                     // file itself is gone.
                     int scheduleKey = RefreshScheduleAlgorithm.FindTaskScheduleKey(e.FullPath);
-                    if (!(scheduleKey == -1))
+                    if (scheduleKey != -1)
                     {
                         ReadWriteTaskSchedules.DeleteInGlobalDictionaryUsingLock(scheduleKey);
                     }
@@ -212,19 +212,19 @@ namespace Automation.SchedulerLibrary
         /// </summary>
         private static bool RefreshSchedulesAtKey(int key)
         {
-            bool flag = false;
+            bool isRefreshed = false;
             try
             {
                 string scheduleXMLFilePath = Routines.TaskSchedulesDictionary[key].GetScheduleXMLFilePath();
                 ReadWriteTaskSchedules.UpdateInGlobalDictionaryUsingLock(key, ReadWriteTaskSchedules.DeserializeTaskSchedulesFromXML(scheduleXMLFilePath));
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Successfully updated schedules.");
-                flag = true;
+                isRefreshed = true;
             }
             catch (Exception exception)
             {
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
-            return flag;
+            return isRefreshed;
         }
 
         /// <summary>
@@ -234,8 +234,7 @@ namespace Automation.SchedulerLibrary
         /// </summary>
         public static int FindTaskScheduleKey(string changedFilePath)
         {
-            int num = -1;
-            Exception caughtException;
+            int scheduleKey = -1;
             try
             {
                 if (Routines.TaskSchedulesDictionary != null && Routines.TaskSchedulesDictionary.Count > 0)
@@ -253,7 +252,7 @@ namespace Automation.SchedulerLibrary
                             }
                             if (item.Value.GetScheduleXMLFilePath().ToLower() == changedFilePath.ToLower())
                             {
-                                num = item.Key;
+                                scheduleKey = item.Key;
                                 break;
                             }
                         }
@@ -261,18 +260,16 @@ namespace Automation.SchedulerLibrary
                         {
                             // A failure on one entry is logged and the search goes on with the
                             // next entry.
-                            caughtException = exception;
-                            Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, caughtException.Message);
+                            Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
                         }
                     }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                caughtException = exception1;
-                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, caughtException.Message);
+                Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
-            return num;
+            return scheduleKey;
         }
 
         /// <summary>
