@@ -173,8 +173,7 @@ namespace Automation.SchedulerLibrary
                             if (reader != null)
                             {
                                 XmlSerializer x = new XmlSerializer(typeof(TaskStructure.TaskSchedules));
-                                object obj = x.Deserialize(reader);
-                                taskSchedules = (TaskStructure.TaskSchedules)obj;
+                                taskSchedules = (TaskStructure.TaskSchedules)x.Deserialize(reader);
                             }
                             
                             Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Schedule deserialized from: " + filepath);
@@ -523,8 +522,8 @@ namespace Automation.SchedulerLibrary
 
                 // A file that could not be read, or a schedule no longer in it, fails here and the
                 // message is returned.
-                TaskStructure.ScheduleInfo sch1 = taskSchedules._schedules.ToArray().Cast<TaskStructure.ScheduleInfo>().Where(schedule => schedule.Name == scheduleData.Schedule.Name).FirstOrDefault();
-                sch1.Status = status;
+                TaskStructure.ScheduleInfo changedSchedule = taskSchedules._schedules.ToArray().Cast<TaskStructure.ScheduleInfo>().Where(schedule => schedule.Name == scheduleData.Schedule.Name).FirstOrDefault();
+                changedSchedule.Status = status;
                 String writeStatus = SerializeTaskSchedulesToXML(taskSchedules, filePath);
                 if (!String.IsNullOrEmpty(filePath))
                 {
@@ -702,19 +701,19 @@ namespace Automation.SchedulerLibrary
                 // EndsWith test, which matches the task-relative path with the schedule file's
                 // extension added, as the schedule file path holds it.
                 string schedulerFolder = Routines.BaseProductName + @"\" + Routines.BaseProductName;
-                string deletePath = string.Empty;
+                string newTaskPath = string.Empty;
                 // The keys are copied to an array because the loop adds new entries to the
                 // dictionary, and a live key enumeration cannot be iterated while it changes.
                 int[] scheduleKeys = Routines.TaskSchedulesDictionary.Keys.ToArray();
-                foreach (int i in scheduleKeys)
+                foreach (int key in scheduleKeys)
                 {
                     // Each container has its own try, so one failing container is logged and the
                     // rest are still examined.
                     try
                     {
-                        if (Routines.TaskSchedulesDictionary.ContainsKey(i))
+                        if (Routines.TaskSchedulesDictionary.ContainsKey(key))
                         {
-                            TaskStructure.TaskSchedules taskSchedules = Routines.TaskSchedulesDictionary[i];
+                            TaskStructure.TaskSchedules taskSchedules = Routines.TaskSchedulesDictionary[key];
                             if (taskSchedules != null)
                             {
                                 if (taskSchedules._schedules != null && taskSchedules._schedules.Count > 0)
@@ -723,16 +722,16 @@ namespace Automation.SchedulerLibrary
                                     bool success = false;
                                     if (scheduleFile.Replace(@"\\" + schedulerFolder + @"\", "").EndsWith(oldFilePath + AppConstants.Constants.Schedule_FileExt))
                                     {
-                                        deletePath = string.Empty;
+                                        newTaskPath = string.Empty;
                                         if (Routines.IsTaskScheduleForCurrentUserAndProduct(scheduleFile))
                                         {
                                             // Schedules are rewritten in list order, and the loop
                                             // stops at the first schedule whose argument does not
                                             // contain the old path. Only the leading run of
                                             // matching schedules is changed.
-                                            for (int i1 = 0; i1 < taskSchedules._schedules.Count; i1++)
+                                            for (int i = 0; i < taskSchedules._schedules.Count; i++)
                                             {
-                                                TaskStructure.ScheduleInfo schedule = (TaskStructure.ScheduleInfo)taskSchedules._schedules[i1];
+                                                TaskStructure.ScheduleInfo schedule = (TaskStructure.ScheduleInfo)taskSchedules._schedules[i];
                                                 if (schedule.Argument.Contains(oldFilePath))
                                                 {
                                                     schedule.Argument = schedule.Argument.Replace(oldFilePath, newFilePath);
@@ -740,13 +739,13 @@ namespace Automation.SchedulerLibrary
                                                     // The first rewritten argument, now holding the new
                                                     // task path, decides which schedule file the
                                                     // container is saved to.
-                                                    if (string.IsNullOrEmpty(deletePath))
-                                                        deletePath = schedule.Argument;
+                                                    if (string.IsNullOrEmpty(newTaskPath))
+                                                        newTaskPath = schedule.Argument;
 
-                                                    taskSchedules._schedules[i1] = schedule;
-                                                    if (taskSchedules != null && taskSchedules._schedules[i1] != null)
+                                                    taskSchedules._schedules[i] = schedule;
+                                                    if (taskSchedules != null && taskSchedules._schedules[i] != null)
                                                     {
-                                                        Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Updated Args for " + ((TaskStructure.ScheduleInfo)taskSchedules._schedules[i1]).Name);
+                                                        Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new StackFrame().GetMethod().Name, "Updated Args for " + ((TaskStructure.ScheduleInfo)taskSchedules._schedules[i]).Name);
                                                     }
                                                     success = true;
                                                 }
@@ -760,14 +759,14 @@ namespace Automation.SchedulerLibrary
                                                 // The new file path is built for the current
                                                 // (lower-cased) user, whatever user the old file
                                                 // belonged to.
-                                                string configFileName = Routines.GetScheduleXMLFilePath(System.Environment.UserName.ToLower(), deletePath);
+                                                string configFileName = Routines.GetScheduleXMLFilePath(System.Environment.UserName.ToLower(), newTaskPath);
                                                 taskSchedules.SetScheduleXMLFilePath(configFileName);
                                                 string writeStatus = SerializeTaskSchedulesToXML(taskSchedules, configFileName);
 
                                                 // The moved container is added under a fresh max+1
                                                 // key, and the entry under the old key is removed.
                                                 int dictionaryKey = Routines.TaskSchedulesDictionary.Keys.Max() + 1;
-                                                DeleteInGlobalDictionaryUsingLock(i);
+                                                DeleteInGlobalDictionaryUsingLock(key);
                                                 AddInGlobalDictionaryUsingLock(dictionaryKey, taskSchedules);
                                                 // The old file is deleted only when the new one was
                                                 // written and its path differs from the new one
@@ -867,50 +866,45 @@ namespace Automation.SchedulerLibrary
                 // The path is split on backslashes. A trailing backslash gives an empty last
                 // segment, which is dropped, so "C:\a\b\" and "C:\a\b\f.xml" are both handled.
                 List<String> dirs = dirPath.Trim().Split('\\').ToList<String>();
-                bool doNotDelete = false;
-                
-                if (!doNotDelete)
+                if(dirs.Last()== string.Empty)
                 {
-                    if(dirs.Last()== string.Empty)
-                    {
-                        dirs.RemoveAt(dirs.Count - 1);
-                    }
-
-                    string fileNameWithExtension = dirs.Last();
-                    // The last segment (a file or folder name) is cut out at its last occurrence,
-                    // which leaves the parent path with its trailing backslash. For example,
-                    // "C:\a\b\f.xml" gives "C:\a\b\".
-                    int indexOfFile = dirPath.LastIndexOf(fileNameWithExtension);
-                    dirPath = dirPath.Remove(indexOfFile, fileNameWithExtension.Length);
-
                     dirs.RemoveAt(dirs.Count - 1);
-                    // A folder is deleted only when it holds neither files nor subfolders. A
-                    // non-empty folder stops the climb.
-                    if (Directory.GetFiles(dirPath).Length == 0 && Directory.GetDirectories(dirPath).Length == 0)
-                    {
+                }
 
-                        Directory.Delete(dirPath);
-                        Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, "Folder " + dirPath + " deleted...");
-                        if (dirs != null && dirs.Count > 0)
+                string fileNameWithExtension = dirs.Last();
+                // The last segment (a file or folder name) is cut out at its last occurrence,
+                // which leaves the parent path with its trailing backslash. For example,
+                // "C:\a\b\f.xml" gives "C:\a\b\".
+                int indexOfFile = dirPath.LastIndexOf(fileNameWithExtension);
+                dirPath = dirPath.Remove(indexOfFile, fileNameWithExtension.Length);
+
+                dirs.RemoveAt(dirs.Count - 1);
+                // A folder is deleted only when it holds neither files nor subfolders. A
+                // non-empty folder stops the climb.
+                if (Directory.GetFiles(dirPath).Length == 0 && Directory.GetDirectories(dirPath).Length == 0)
+                {
+
+                    Directory.Delete(dirPath);
+                    Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, "Folder " + dirPath + " deleted...");
+                    if (dirs != null && dirs.Count > 0)
+                    {
+                        dirPath = string.Empty;
+                        // The parent path is rebuilt from the remaining segments with a
+                        // trailing backslash, so "C:\a\b\f.xml" next checks "C:\a\b\", then
+                        // "C:\a\", and so on up the tree.
+                        foreach (String dir in dirs)
                         {
-                            dirPath = string.Empty;
-                            // The parent path is rebuilt from the remaining segments with a
-                            // trailing backslash, so "C:\a\b\f.xml" next checks "C:\a\b\", then
-                            // "C:\a\", and so on up the tree.
-                            foreach (String dir in dirs)
+                            if (dir != string.Empty)
                             {
-                                if (dir != string.Empty)
-                                {
-                                    dirPath = dirPath + dir + @"\";
-                                }
-                            }
-                            if (!string.IsNullOrEmpty(dirPath))
-                            {
-                                DeleteFolderIfEmpty(dirPath);
+                                dirPath = dirPath + dir + @"\";
                             }
                         }
-                    } 
-                }
+                        if (!string.IsNullOrEmpty(dirPath))
+                        {
+                            DeleteFolderIfEmpty(dirPath);
+                        }
+                    }
+                } 
             }
             catch (Exception e)
             {
@@ -1010,7 +1004,7 @@ namespace Automation.SchedulerLibrary
                 if (string.IsNullOrEmpty(scheduleXMLFilePath) || !File.Exists(scheduleXMLFilePath))
                     return "";
                 
-                TaskStructure.TaskSchedules taskSchedule = Routines.TaskSchedulesDictionary.Cast<KeyValuePair<int, TaskStructure.TaskSchedules>>().Where(keyValuePair => keyValuePair.Value != null && keyValuePair.Value.GetScheduleXMLFilePath().ToLower() == scheduleXMLFilePath).Select(keyValuePair => keyValuePair.Value).FirstOrDefault();
+                TaskStructure.TaskSchedules taskSchedule = Routines.TaskSchedulesDictionary.Where(keyValuePair => keyValuePair.Value != null && keyValuePair.Value.GetScheduleXMLFilePath().ToLower() == scheduleXMLFilePath).Select(keyValuePair => keyValuePair.Value).FirstOrDefault();
                 if (taskSchedule != null && taskSchedule._schedules != null && taskSchedule._schedules.Count > 0)
 		{
                     // The schedule is removed from the in-memory container first. The file is then
