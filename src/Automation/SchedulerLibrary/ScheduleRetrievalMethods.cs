@@ -180,7 +180,7 @@ namespace Automation.SchedulerLibrary
                 // GetSchedulesOfType already returns only System schedules. This filter keeps the
                 // Idle subtype and reads SystemScheduleInfo, which must be present for System
                 // schedules.
-                nextSchedulesList = schedulesList.Cast<ScheduleInfoWithKey>().Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Idle).ToList();
+                nextSchedulesList = schedulesList.Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Idle).ToList();
 
                 //Add logging
                 int schedulesCount = 0;
@@ -213,7 +213,7 @@ namespace Automation.SchedulerLibrary
                 List<ScheduleInfoWithKey> schedulesList = GetSchedulesOfType(ScheduleInfo.SchType.System);
 
                 // Same as the Idle lookup, but keeps only the Logon subtype.
-                nextSchedulesList = schedulesList.Cast<ScheduleInfoWithKey>().Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Logon).ToList();
+                nextSchedulesList = schedulesList.Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Logon).ToList();
 
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "GetAllLogonSchedules");
 
@@ -239,7 +239,7 @@ namespace Automation.SchedulerLibrary
                 List<ScheduleInfoWithKey> schedulesList = GetSchedulesOfType(ScheduleInfo.SchType.System);
 
                 // Same as the Idle lookup, but keeps only the Startup subtype.
-                nextSchedulesList = schedulesList.Cast<ScheduleInfoWithKey>().Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Startup).ToList();
+                nextSchedulesList = schedulesList.Where(e => e.Schedule.Type == ScheduleInfo.SchType.System && e.Schedule.SystemScheduleInfo.Type == ScheduleInfo.SystemSchType.Startup).ToList();
 
                 Logger.Write(SchedulerModules.EventWatcher_DLL, SchedulerLogTypes.DEBUG, new System.Diagnostics.StackFrame().GetMethod().Name, "GetAllStartupSchedules");
             }
@@ -853,7 +853,7 @@ namespace Automation.SchedulerLibrary
                     return schInfoWithKey;
 
                 //Get the keyvalper matches specific for this schedule only
-                tschKeyValuePair = Routines.TaskSchedulesDictionary.Cast<KeyValuePair<int, TaskSchedules>>().Where(keyValuePair => keyValuePair.Value != null && keyValuePair.Value.GetScheduleXMLFilePath().ToLower() == scheduleXMLFilePath.ToLower()).FirstOrDefault();
+                tschKeyValuePair = Routines.TaskSchedulesDictionary.Where(keyValuePair => keyValuePair.Value != null && keyValuePair.Value.GetScheduleXMLFilePath().ToLower() == scheduleXMLFilePath.ToLower()).FirstOrDefault();
 
                 TaskSchedules taskSchedule = tschKeyValuePair.Value;
 
