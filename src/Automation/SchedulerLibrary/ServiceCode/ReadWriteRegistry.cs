@@ -36,9 +36,9 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     registryKey.Close();
                 }
             }
-            catch (Exception excetpion)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, excetpion.Message);
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
         }
 
@@ -54,9 +54,9 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     registryKey.Close();
                 }
             }
-            catch (Exception excetpion)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, excetpion.Message);
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
         }
 
@@ -64,9 +64,7 @@ namespace Automation.SchedulerLibrary.ServiceCode
         {
             try
             {
-                // The Run and RunOnce paths are written out again here and repeat the REG_RUN and
-                // REG_RUNONCE constants.
-                string keyPath = isRunOnce ? @"Software\Microsoft\Windows\CurrentVersion\RunOnce" : @"Software\Microsoft\Windows\CurrentVersion\Run";
+                string keyPath = isRunOnce ? REG_RUNONCE : REG_RUN;
                 RegistryKey registryKey;
                 if (isLocalMachineKey)
                 {
@@ -93,9 +91,9 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     registryKey.Close();
                 }
             }
-            catch (Exception excetpion)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, excetpion.Message);
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
         }
 
@@ -105,7 +103,7 @@ namespace Automation.SchedulerLibrary.ServiceCode
             {
                 // The key is only opened, never created, because there is nothing to remove when
                 // it is missing.
-                string keyRegName = isRunOnce ? @"Software\Microsoft\Windows\CurrentVersion\RunOnce" : @"Software\Microsoft\Windows\CurrentVersion\Run";
+                string keyRegName = isRunOnce ? REG_RUNONCE : REG_RUN;
                 RegistryKey registryKey;
                 if (isLocalMachineKey)
                     registryKey = Registry.LocalMachine.OpenSubKey(keyRegName, true);
@@ -121,9 +119,9 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     registryKey.Close();
                 }
             }
-            catch (Exception excetpion)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, excetpion.Message);
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
         }
 
@@ -165,9 +163,9 @@ namespace Automation.SchedulerLibrary.ServiceCode
                     }
                 }
             }
-            catch (Exception excetpion)
+            catch (Exception exception)
             {
-                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, excetpion.Message);
+                Logger.Write(SchedulerModules.SchedulerService, SchedulerLogTypes.FATAL, new StackFrame().GetMethod().Name, exception.Message);
             }
         }
     }
