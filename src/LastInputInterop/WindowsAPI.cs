@@ -31,8 +31,7 @@ namespace Windows_API
         public static uint GetIdleMinutes()
         {
             // Whole minutes, so an idle time of 61 minutes and 30 seconds reports as 61.
-            uint minutesIdle = GetIdleTime() / 60000;
-            return minutesIdle;
+            return GetIdleTime() / 60000;
         }
 
         /// <summary>
