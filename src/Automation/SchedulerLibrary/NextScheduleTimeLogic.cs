@@ -53,10 +53,9 @@ namespace Automation.SchedulerLibrary
             }
             if (string.IsNullOrEmpty(nextSchTime))
             {
-                DateTime minDate = DateTime.MinValue;
                 // A missing result becomes DateTime.MinValue text, so callers always receive a
                 // parsable date.
-                nextSchTime = minDate.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
+                nextSchTime = DateTime.MinValue.ToString(Routines.SchDateTimeFormat, Routines.SchCultureInfo);
             }
             else if (schedule.Type == TaskStructure.ScheduleInfo.SchType.DateTime && schedule.DateTimeScheduleInfo != null)
             {
@@ -202,8 +201,8 @@ namespace Automation.SchedulerLibrary
                             // Example: a 15-minute interval with 37 minutes elapsed gives 7, so
                             // the next tick is 8 minutes ahead. Seconds are trimmed. A zero
                             // interval throws, and the catch turns that into empty.
-                            int remaingMins = (int)(currentDateTime - previousSchDateTime).TotalMinutes % dtSchInfo.RepeatInterval;
-                            int pendingMins = dtSchInfo.RepeatInterval - remaingMins;
+                            int remainingMins = (int)(currentDateTime - previousSchDateTime).TotalMinutes % dtSchInfo.RepeatInterval;
+                            int pendingMins = dtSchInfo.RepeatInterval - remainingMins;
                             DateTime repeatDateTime = currentDateTime.AddMinutes(pendingMins).AddSeconds(-currentDateTime.Second);
                             // The tick must stay within one day and within RepeatDuration,
                             // measured from the base occurrence.
@@ -290,8 +289,7 @@ namespace Automation.SchedulerLibrary
                         {
                             if (lstMatchingDates[i].AddMinutes(dtSchInfo.RepeatDuration) >= currentDateTime)
                             {
-                                var nextSchTimelogic = new NextScheduleTimeLogic();
-                                nextSchTime = nextSchTimelogic.FindNextRunTimeWithRepeat(dtSchInfo, lstMatchingDates[i], currentDateTime);
+                                nextSchTime = FindNextRunTimeWithRepeat(dtSchInfo, lstMatchingDates[i], currentDateTime);
                                 if (!string.IsNullOrEmpty(nextSchTime))
                                     return nextSchTime;
                             }
