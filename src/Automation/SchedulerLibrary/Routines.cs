@@ -151,8 +151,7 @@ namespace Automation.SchedulerLibrary
         /// </summary>
         public static string GetAutomationSchedulesDirectoryPath()
         {
-            string szSchedulePath = Path.Combine(GetCommonDocumentsFolderPath(), AppConstants.Constants.AutomationSchedulesFolder);
-            return szSchedulePath;
+            return Path.Combine(GetCommonDocumentsFolderPath(), AppConstants.Constants.AutomationSchedulesFolder);
         }
 
         private static string GetCommonDocumentsFolderPath()
